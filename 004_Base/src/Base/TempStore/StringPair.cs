@@ -1,0 +1,6 @@
+namespace Com.JalteRix.Util.Util {
+    public class StringPair {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Com.JalteRix.Util.Entities.Framework
+{
+	public interface IDiagWriter
+	{
+		void DiagWriteVerbose(string msg);
+		void DiagWriteWarning(string msg);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Com.JalteRix.VSR.BE.ResourceMgr {
+
+    public interface IConfigSaver {
+        void RequestSaving();
+    }       
+
+}
