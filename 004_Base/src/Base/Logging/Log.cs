@@ -24,7 +24,10 @@ namespace Com.JalteRix.Util.Logging
       Warn  = 2L,
       Info  = 3L,
       Debug = 4L,
-      All   = 5L
+      All   = 5L,
+      WARN  = Warn,
+      INFO  = Info,
+      DEBUG = Debug
     };
 
     private static ILoggerFactory _LoggerManager = null;
@@ -139,6 +142,11 @@ namespace Com.JalteRix.Util.Logging
       return message.Substring(0, maxlen - 3) + "...";
     }
 
+    public static string GetInnerExceptionsString(Exception ex, string msg = "")
+    {
+      return ILog.GetInnerExceptionsString(ex, msg);
+    }
+
     public static string LimitLengthA(string message, int maxlen)
     {
       if (maxlen <= 0)
@@ -166,6 +174,14 @@ namespace Com.JalteRix.Util.Logging
 
       // Return the instance of requested logger
       return loggerRequired;
+    }
+  }
+
+  public static class LogExtensions
+  {
+    public static string GetInnerExceptionsString(this Exception ex, string msg = "", string prefix = "", bool withType = false, bool keepLines = false)
+    {
+      return ILog.GetInnerExceptionsString(ex, msg, prefix, withType, keepLines);
     }
   }
 

@@ -34,7 +34,7 @@ namespace Com.JalteRix.Util.Util
 			return from;
 		}
 
-		public T ExtractByName(K name, T missingvalue)
+		public T ExtractByName(K name, T missingvalue = default(T))
 		{
 			if (name == null) { return missingvalue; }
 
