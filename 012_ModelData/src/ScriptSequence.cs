@@ -138,7 +138,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
 
 			// RT_IDLIST_ScriptIDs:= 1..n list of id; serialized as 1: "id,#ik,#ki..."
 			IEnumerable<ScriptRef> scripts = _GetScripts();
-			RT_IDLIST_ScriptIDs = IDList.ToSerializedIDs(scripts, doResolveIDs: true);
+			RT_IDLIST_ScriptIDs = IDList.ToSerializedIDs(scripts, true);
 
 			// RT_IDLIST_ParamIDs:= 1..n list of id; serialized as 1: "id,#ik,#ki..."
 			// (the _ordered_ list of names of used ScriptParameter - @see GetMyScriptParameters())
@@ -146,7 +146,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
 			bool resolveIDs =
 				SchemaProperties.RT_IDLIST_ParamIDs.GetTag(DYNTAGS.ORDERED, false) == true ||
 				SchemaProperties.RT_IDLIST_ParamIDs.GetTag(DYNTAGS.NOVALIDATE, false) == true;
-			RT_IDLIST_ParamIDs = IDList.ToSerializedIDs(parameters, doResolveIDs: !resolveIDs);
+			RT_IDLIST_ParamIDs = IDList.ToSerializedIDs(parameters, !resolveIDs);
 		}
 		#endregion COMPUTED Properties
 

@@ -37,6 +37,11 @@ public class TaggedClass
 		return _DynTags.ContainsKey(name);
 	}
 
+	public TaggedClass SetTag(string name)
+	{
+		return SetTag(name, true);
+	}
+
 	public TaggedClass SetTag(string name, bool value)
 	{
 		return SetTag(name, _ConvertTo(value));

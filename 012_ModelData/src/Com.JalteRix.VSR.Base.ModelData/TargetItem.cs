@@ -16,7 +16,7 @@ using Com.JalteRix.VSR.Base.ModelData;
 /// 
 /// A TargetItem hierarchically owns a set of variables, reachable through MyTargetVariables.
 /// </summary>
-public class TargetItem : BaseOwnedEntity, Com.JalteRix.Util.Entities.Framework.IOwner, IIDListTags
+public class TargetItem : BaseOwnedEntity, IOwner, IIDListTags
 {
     #region Declarations
 

@@ -10,6 +10,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         disSamDn = 6,
         disSamNameMail = 7,
         disMailNameUpn = 8,
+        dirDspDN = disNameDn,
     }
 
     public enum DirSearchOptions
@@ -33,6 +34,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         keyAdsPath = 3,
         keyCustom = 4,
         keyObjectGUID = 6,
+        dirKeyDN = keyDn,
     }
 
     public enum DirFltElemTypes

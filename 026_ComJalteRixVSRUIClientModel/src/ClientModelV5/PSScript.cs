@@ -101,7 +101,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//PSScript
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(PSScript), CreateEntity, tableName: "psscript", schemaName: "PSScript");
+        RawSchema = new EntitySchema(typeof(PSScript), CreateEntity, "psscript", "PSScript");
       if (!partial && RawSchema.Partial)
       {
         var schema = RawSchema.FinishSchema(ScriptRef.Schema);

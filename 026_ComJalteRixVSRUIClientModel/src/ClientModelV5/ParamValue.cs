@@ -48,7 +48,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//ParamValue
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(ParamValue), CreateEntity, tableName: "paramvalue", schemaName: "ParamValue");
+        RawSchema = new EntitySchema(typeof(ParamValue), CreateEntity, "paramvalue", "ParamValue");
       if (!partial && RawSchema.Partial)
       {
         var schema = RawSchema.FinishSchema(ParamValueItemImpl.Schema);

@@ -126,7 +126,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//ParamValueItem
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(ParamValueItem), null, tableName: "paramvalueitem", schemaName: "ParamValueItem");
+        RawSchema = new EntitySchema(typeof(ParamValueItem), null, "paramvalueitem", "ParamValueItem");
       if (!partial && RawSchema.Partial)
       {
         var schema = RawSchema.FinishSchema(BaseEntity.Schema);

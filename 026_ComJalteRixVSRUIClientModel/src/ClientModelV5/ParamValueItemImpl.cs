@@ -34,7 +34,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//ParamValueItemImpl
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(ParamValueItemImpl), null, tableName: "paramvalueitemimpl", schemaName: "ParamValueItemImpl");
+        RawSchema = new EntitySchema(typeof(ParamValueItemImpl), null, "paramvalueitemimpl", "ParamValueItemImpl");
       if (!partial && RawSchema.Partial)
         RawSchema.FinishSchema(ParamValueItem.Schema);
     }

@@ -71,7 +71,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//ParamVariableRef
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(ParamVariableRef), CreateEntity, tableName: "paramvariableref", schemaName: "ParamVariableRef");
+        RawSchema = new EntitySchema(typeof(ParamVariableRef), CreateEntity, "paramvariableref", "ParamVariableRef");
       if (!partial && RawSchema.Partial)
       {
         var schema = RawSchema.FinishSchema(ParamValueItemImpl.Schema);

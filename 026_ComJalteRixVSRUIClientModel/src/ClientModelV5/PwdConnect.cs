@@ -116,7 +116,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel//PwdConnect
     private static void InitializeSchema(bool partial = true)
     {
       if (RawSchema == null)
-        RawSchema = new EntitySchema(typeof(PwdConnect), CreateEntity, tableName: "pwdconnect", schemaName: "PwdConnect");
+        RawSchema = new EntitySchema(typeof(PwdConnect), CreateEntity, "pwdconnect", "PwdConnect");
       if (!partial && RawSchema.Partial)
       {
         var schema = RawSchema.FinishSchema(IHostConnect.Schema);

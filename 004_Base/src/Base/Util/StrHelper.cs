@@ -80,6 +80,13 @@ namespace Com.JalteRix.Util.Util {
             return items.Where(s => !string.IsNullOrEmpty(s)).ToList();
         }
 
+        public static IEnumerable<string> StringToColl(this string value, string sep, bool trim) {
+            if (string.IsNullOrEmpty(value))
+                return new string[0];
+            var items = value.Split(new string[] { sep }, StringSplitOptions.None).Select(s => trim ? s.Trim() : s);
+            return items.Where(s => !string.IsNullOrEmpty(s)).ToList();
+        }
+
         /// <summary>Joins a list; a separator char inside an item is replaced by <paramref name="replace"/>.</summary>
         public static string CollToString(this IEnumerable<string> values, string sep, bool trim = true, char bad = ',', char replace = '.') {
             if (values == null)

@@ -1,4 +1,3 @@
-using Com.JalteRix.Util.Helpers;
 using Com.JalteRix.Util.Logging;
 
 using System.Collections.Concurrent;
@@ -39,7 +38,7 @@ namespace Com.JalteRix.Util.Entities.Framework
 
         public IEnumerable<EntityType> GetEntities(string idlist)
         {
-            IEnumerable<System.Int64> IDs = Com.JalteRix.Util.Helpers.IDList.ToIDs(idlist, ',');
+            IEnumerable<System.Int64> IDs = IDList.ToIDs(idlist, ',');
 
             return GetEntities(IDs);
         }

@@ -23,12 +23,12 @@ namespace Com.JalteRix.Util.Entities.Framework
                 .ToList();
         }
 
-        public static string ToSerializedIDs(IEnumerable<BaseEntity> entities, bool normalize = true)
+        public static string ToSerializedIDs(this IEnumerable<BaseEntity> entities, bool normalize = true)
         {
             return ToSerializedIDs(ToIDs(entities), normalize);
         }
 
-        public static string ToSerializedIDs(IEnumerable<long> IDs, bool normalize = true)
+        public static string ToSerializedIDs(this IEnumerable<long> IDs, bool normalize = true)
         {
             var strs = (normalize ? IDs
                 .Where(id => id!=0)
@@ -44,12 +44,12 @@ namespace Com.JalteRix.Util.Entities.Framework
         }
 
 
-        public static IEnumerable<long> ToIDs(IEnumerable<BaseEntity> entities)
+        public static IEnumerable<long> ToIDs(this IEnumerable<BaseEntity> entities)
         {
             return entities.Select(entity => (entity != null) ? entity.ID : 0);
         }
 
-        public static IEnumerable<long> ToIDs(string serializedIDs, char sep = ',')
+        public static IEnumerable<long> ToIDs(this string serializedIDs, char sep = ',')
         {
             var IDs = new List<long>();
             if (string.IsNullOrWhiteSpace(serializedIDs))
@@ -71,7 +71,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             return IDs;
         }
 
-        public static IEnumerable<int> ToIntIDs(string serializedIDs, char sep = ',')
+        public static IEnumerable<int> ToIntIDs(this string serializedIDs, char sep = ',')
         {
             var IDs = new List<int>();
             if (string.IsNullOrWhiteSpace(serializedIDs))
@@ -93,7 +93,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             return IDs;
         }
 
-        public static string ToSerializedIntIDs(IEnumerable<int> IDs)
+        public static string ToSerializedIntIDs(this IEnumerable<int> IDs)
         {
             var strs = IDs
                 .Select(id => Convert.ToString(id));
@@ -101,14 +101,14 @@ namespace Com.JalteRix.Util.Entities.Framework
         }
 
 
-        public static bool ContainsID(string serializedIDs, long ID, char sep = ',')
+        public static bool ContainsID(this string serializedIDs, long ID, char sep = ',')
         {
             if (serializedIDs.Contains(ID.ToString())) // Quick check; may contain term, but maybe as substring, e.g. if(1,11) ID=1 is covered.
                 return ContainsID(ToIDs(serializedIDs, sep), ID);
             return false;
         }
 
-        public static bool ContainsID(IEnumerable<long> IDs, long ID)
+        public static bool ContainsID(this IEnumerable<long> IDs, long ID)
         {
             return IDs.Contains(ID);
         }
@@ -135,7 +135,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             return ctx.GetEntities<EntityType>(ids, validOnly);
         }
 
-        public static IEnumerable<EntityType> ToEntities<EntityType>(string serializedIDs, EntityContext ctx, bool validOnly, bool normalize = true) where EntityType : BaseEntity
+        public static IEnumerable<EntityType> ToEntities<EntityType>(this string serializedIDs, EntityContext ctx, bool validOnly, bool normalize = true) where EntityType : BaseEntity
         {
             var IDs = ToIDs(serializedIDs);
             return ToEntities<EntityType>(IDs, ctx, validOnly, normalize);

@@ -170,6 +170,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel
         Fullversion = 3,
         FullversionOverdue = 4,
         LicenseErroneous = 5,
+        NotAssigned = 0,
     }
 
     public enum LicenseFeature
@@ -239,7 +240,8 @@ namespace Com.JalteRix.VSR.UI.ClientModel
         keyUpn = 5,
         keyAdsPath = 3,
         keyCustom = 4,
-        keyObjectGUID = 6
+        keyObjectGUID = 6,
+        dirKeyDN = keyDn
     }
 
     public enum DirDisplayOptions
@@ -251,7 +253,8 @@ namespace Com.JalteRix.VSR.UI.ClientModel
         disLastFirstSam = 5,
         disSamDn = 6,
         disSamNameMail = 7,
-        disMailNameUpn = 8
+        disMailNameUpn = 8,
+        dirDspDN = disNameDn
     }
 
     #endregion

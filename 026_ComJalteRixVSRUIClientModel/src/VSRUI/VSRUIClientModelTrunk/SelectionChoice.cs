@@ -3,7 +3,6 @@
 using System;
 using System.Diagnostics;
 using Com.JalteRix.Util.Entities.Framework;
-using Resources = Com.JalteRix.VSR.UI.ClientModel.Properties.Resources;
 
 namespace Com.JalteRix.VSR.UI.ClientModel
 {

@@ -141,14 +141,14 @@ namespace Com.JalteRix.VSR.Base.ModelData
         /// <summary>Given an IDLIST of stored tag entity ids, return the valid tag entities. Does not sort, so order stays stable.</summary>
         public static IEnumerable<TagItem> ToValidTags(string IDLIST_Tags, EntityContext ctx)
         {
-            IEnumerable<TagItem> tags = IDList.ToEntities<TagItem>(IDLIST_Tags, ctx, skipZombies: true, skipUnknowns: true);
+            IEnumerable<TagItem> tags = IDList.ToEntities<TagItem>(IDLIST_Tags, ctx, true, true);
             return tags;
         }
 
         public static string ValidateTagIDs(string IDLIST_Tags, EntityContext ctx)
         {
             var tags = ToValidTags(IDLIST_Tags, ctx);
-            return IDList.ToSerializedIDs(tags, skipInvalid: true);
+            return IDList.ToSerializedIDs(tags, true);
         }
 
         /// <summary>Given a list of stored tag entities, combine their names sorted into a single string</summary>
@@ -190,7 +190,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             List<long> tidList = tagids.ToList();
             if (tagIDToAdd != 0 && !tidList.Contains(tagIDToAdd))
                 tidList.Add(tagIDToAdd);
-            return IDList.ToEntities<TagItem>(tidList, ctx, skipZombies: true, skipUnknowns: true);
+            return IDList.ToEntities<TagItem>(tidList, ctx, true, true);
         }
 
 
@@ -208,7 +208,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             {
                 tidList.Remove(tagIDToRemove);
             }
-            return IDList.ToEntities<TagItem>(tidList, ctx, skipZombies: true, skipUnknowns: true);
+            return IDList.ToEntities<TagItem>(tidList, ctx, true, true);
         }
 
 
