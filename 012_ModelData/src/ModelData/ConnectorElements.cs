@@ -32,6 +32,17 @@ namespace Com.JalteRix.VSR.Base.ModelData
         ThycoticSecretServer = 2,
         CyberArkAIM = 3,
         ThycoticWinIntegrated = 4,
+        // names the connectors and SRXPSHost use
+        none = None,
+        Pleasant = PleasantV4,
+        Thycotic = ThycoticSecretServer,
+        ThycoticSSUP = ThycoticSecretServer,
+        Thycoticv4Secrets = ThycoticSecretServer,
+        ThycoticRAW = ThycoticWinIntegrated,
+        ThycoticSSI = ThycoticWinIntegrated,
+        AIM = CyberArkAIM,
+        CyberArkV10 = CyberArkAIM,
+        CyberarkAIM = CyberArkAIM,
     }
 
     public enum PwdSource
@@ -39,6 +50,14 @@ namespace Com.JalteRix.VSR.Base.ModelData
         CredMan = 0,
         None = 1,
         PwdServer = 2,
+        // names the service uses
+        CREDMAN_LOCAL = CredMan,
+        CredentialManager = CredMan,
+        ConfigEncrypted = CredMan,
+        SandboxEncrypted = CredMan,
+        CleartextDB = None,
+        REFERENCE = PwdServer,
+        credstore = PwdServer,
     }
 
     public enum AuthMethod
@@ -50,6 +69,10 @@ namespace Com.JalteRix.VSR.Base.ModelData
         Kerberos = 4,
         Negotiate = 5,
         NegotiateWithImplicitCredential = 6,
+        // names the service and SRXPSHost use
+        wsManDefault = Default,
+        ClientDefault = Default,
+        UseKerberos = Kerberos,
     }
 
     public enum AzureADEnv
@@ -65,5 +88,11 @@ namespace Com.JalteRix.VSR.Base.ModelData
         ClaimsBased = 0,
         LocalGroups = 1,
         ActiveDirectory = 2,
+        // names the service and ASRAdmin use
+        Anyone = ClaimsBased,
+        Computer = LocalGroups,
+        Local = LocalGroups,
+        Directory = ActiveDirectory,
+        Domain = ActiveDirectory,
     }
 }

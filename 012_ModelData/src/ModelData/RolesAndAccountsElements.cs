@@ -12,5 +12,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         colR2D2 = 7,
         colLightgrey = 8,
         colToyo = 9,
+        Blue = colCobalt,
+        Slate = colLightgrey,
     }
 }

@@ -12,5 +12,20 @@ namespace Com.JalteRix.VSR.Base.ModelData
         exsQueryScheduled = 7,
         exsQueryInteractive = 8,
         exsQueryTest = 9,
+        // names the service uses
+        AppAdmin = exsAppAdmin,
+        AppDelegate = exsAppDelegate,
+        AppSelf = exsAppSelf,
+        ConnectorWeb = exsConnectorWeb,
+        ConnectorEIn = exsConnectorEIn,
+        Scheduler = exsActionScheduled,
+        QueryScheduler = exsQueryScheduled,
+        QueryInteractive = exsQueryInteractive,
+        QueryTest = exsQueryTest,
+        Interactive = exsQueryInteractive,
+        Test = exsQueryTest,
+        Iteration = exsQueryScheduled,
+        ExecSourStartAction = exsConnectorWeb,
+        ExecSourAdapter = exsAppDelegate,
     }
 }

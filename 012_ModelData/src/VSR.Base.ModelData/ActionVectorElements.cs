@@ -16,6 +16,13 @@ namespace Com.JalteRix.VSR.Base.ModelData
         pldScriptRef = 1,
         pldScriptBlock = 2,
         pldScriptFunction = 3,
+        // names the service and SRXPSHost use
+        Script = pldPSScript,
+        ScriptFile = pldPSScript,
+        Cmdlet = pldScriptRef,
+        ScriptBlock = pldScriptBlock,
+        Function = pldScriptFunction,
+        ScriptFunction = pldScriptFunction,
     }
 
     public enum ConnectionType
@@ -39,13 +46,16 @@ namespace Com.JalteRix.VSR.Base.ModelData
     {
         asaCancel = 0,
         asaCancelSuccess = 1,
-        asaQueue = 2
+        asaQueue = 2,
+        RESTART = 3
     }
 
     public enum ActionSyncMode
     {
         asmOff = 0,
         asmSameAction = 1,
-        asmSameScript = 2
+        asmSameScript = 2,
+        ALLINPARALLEL = 3,
+        NONE = asmOff
     }
 }

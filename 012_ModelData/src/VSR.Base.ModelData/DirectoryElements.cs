@@ -11,6 +11,15 @@ namespace Com.JalteRix.VSR.Base.ModelData
         disSamNameMail = 7,
         disMailNameUpn = 8,
         dirDspDN = disNameDn,
+        // names the directory queries use
+        NameOnly = disName,
+        PlugNChug = disNameDn,
+        CustomFormat = disCustom,
+        UserPicker_SN_GN_Mail = disLastFirstMail,
+        UserPicker_SN_GN_Account = disLastFirstSam,
+        SAM_PlugNChug = disSamDn,
+        SAMCNPlugNChug = disSamNameMail,
+        UPN_CNPlugNChug = disMailNameUpn,
     }
 
     public enum DirSearchOptions
@@ -23,7 +32,15 @@ namespace Com.JalteRix.VSR.Base.ModelData
         dirOptBasePrinters = 5,
         dirOptMemberOf = 6,
         dirOptCategory = 7,
-        dirOptLDAPFilter = 8
+        dirOptLDAPFilter = 8,
+        ADContacts = 9,
+        SimpleAlias = 10,
+        Thorough = 11,
+        // names the directory queries use
+        ADOrgUnits = dirOptBaseOUs,
+        ADUsers = dirOptBaseUsers,
+        ADGroups = dirOptBaseGroups,
+        ADComputers = dirOptBaseComputers
     }
 
     public enum DirKeyOptions
@@ -35,6 +52,11 @@ namespace Com.JalteRix.VSR.Base.ModelData
         keyCustom = 4,
         keyObjectGUID = 6,
         dirKeyDN = keyDn,
+        SimpleName = keySam,
+        UPN = keyUpn,
+        LDAPString = keyAdsPath,
+        Custom = keyCustom,
+        ObjectGUID = keyObjectGUID,
     }
 
     public enum DirFltElemTypes
@@ -43,6 +65,10 @@ namespace Com.JalteRix.VSR.Base.ModelData
         fltElemUser = 1,
         fltElemGroup = 2,
         fltElemComputer = 3,
+        AD_Contacts = 4,
+        AD_Users = fltElemUser,
+        AD_Groups = fltElemGroup,
+        AD_Computers = fltElemComputer,
     }
 
     public enum DirFltUserProps

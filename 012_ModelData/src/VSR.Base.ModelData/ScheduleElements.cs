@@ -5,6 +5,9 @@ namespace Com.JalteRix.VSR.Base.ModelData
         modeDaily = 0,
         modeMinutes = 1,
         modeXMonth = 2,
+        schedMODE_DAILY = modeDaily,
+        schedMODE_MINUTES = modeMinutes,
+        schedMODE_XMONTH = modeXMonth,
     }
 
     public enum ScheduleFeedback

@@ -73,27 +73,27 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
 
-        public static bool IsTheADMINAccount(RoleAssignment account)
+        public static bool IsTheADMINAccount(this RoleAssignment account)
         {
             return account != null && account.ID == ID_ROLEASSIGN_ADMIN;
         }
 
-        public static bool IsAnADMINAccount(RoleAssignment account)
+        public static bool IsAnADMINAccount(this RoleAssignment account)
         {
             return account != null && account.Role_ID == ID_ROLE_ADMIN;
         }
 
-        public static bool IsAnOPERATORAccount(RoleAssignment account)
+        public static bool IsAnOPERATORAccount(this RoleAssignment account)
         {
             return account != null && account.Role_ID == ID_ROLE_OPERATOR;
         }
 
-        public static bool IsATEAMAccount(RoleAssignment account)
+        public static bool IsATEAMAccount(this RoleAssignment account)
         {
             return account != null && account.Role_ID == ID_ROLE_TEAM;
         }
 
-        public static bool IsAnENDUSERAccount(RoleAssignment account)
+        public static bool IsAnENDUSERAccount(this RoleAssignment account)
         {
             return account != null && account.Role_ID == ID_ROLE_ENDUSER;
         }

@@ -6,7 +6,7 @@ using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.Helper;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.VSR.Base.ModelData;
-using Com.JalteRix.VSR.Base.ModelData.Generated;
+using static Com.JalteRix.VSR.Base.ModelData.Generated;
 
 namespace Com.JalteRix.VSR.BE.License
 {

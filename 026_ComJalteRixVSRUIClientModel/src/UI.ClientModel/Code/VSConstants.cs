@@ -91,7 +91,8 @@ namespace Com.JalteRix.VSR.UI.ClientModel
         Unknown = 0,
         PowerShell = 1,
         VBScript = 2,
-        JScript = 3
+        JScript = 3,
+        PSScript = PowerShell
     }
 
     public enum ParamType
@@ -158,7 +159,9 @@ namespace Com.JalteRix.VSR.UI.ClientModel
         colLuke,
         colR2D2,
         colLightgrey,
-        colToyo
+        colToyo,
+        Blue = colCobalt,
+        Slate = colLightgrey
     }
     #endregion
     #region Licensing

@@ -36,7 +36,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
         
         /// <summary>Helper to ensure and document formatting standardization of a string collection type</summary>
-        public static void SetStrCollProp(BaseEntity entity, SchemaDataProperty prop, IEnumerable<string> values, string expectedSeparator = "")
+        public static void SetStrCollProp(this BaseEntity entity, SchemaDataProperty prop, IEnumerable<string> values, string expectedSeparator = "")
         {
             string separator = GetStrCollSeparator(prop, expectedSeparator);
             string strValue = string.Join(separator, values);
@@ -45,7 +45,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             prop.SetData(entity, strValue);
         }
 
-        public static IEnumerable<string> GetStrCollProp(BaseEntity entity, SchemaDataProperty prop, string expectedSeparator = "")
+        public static IEnumerable<string> GetStrCollProp(this BaseEntity entity, SchemaDataProperty prop, string expectedSeparator = "")
         {
             string separator = GetStrCollSeparator(prop, expectedSeparator);
 
@@ -74,7 +74,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
         /// <summary>Create a list of values from a parameter set string. If the string does not contain the given separator, ',' is used instead.</summary>
-        public static IEnumerable<string> DecompileParameterSet(string value, string sep)
+        public static IEnumerable<string> DecompileParameterSet(this string value, string sep)
         {
             if (!value.Contains(sep))
                 sep = ",";
@@ -89,14 +89,14 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return sets.Contains(parameterset, StringComparer.InvariantCultureIgnoreCase);
         }
 
-        public static bool ParameterSetContains(string parameterset, BaseEntity entity, SchemaDataProperty prop, string expectedSeparator = "")
+        public static bool ParameterSetContains(this string parameterset, BaseEntity entity, SchemaDataProperty prop, string expectedSeparator = "")
         {
             string pSets = prop.GetData(entity, out string strValue);
             string separator = GetStrCollSeparator(prop, expectedSeparator);
             return _ParameterSetContains(pSets, parameterset, separator);
         }
 
-        public static void CompileToParameterSetString(BaseEntity entity, SchemaDataProperty prop, IEnumerable<string> values, string expectedSeparator = "")
+        public static void CompileToParameterSetString(this BaseEntity entity, SchemaDataProperty prop, IEnumerable<string> values, string expectedSeparator = "")
         {
             string separator = GetStrCollSeparator(prop, expectedSeparator);
             string strValue = _CompileToParameterSetString(values, separator);
@@ -157,7 +157,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return IDList.DisplayList(tags.OrderBy(t => t.DisplayName.ToLowerInvariant()));
         }
 
-        public static string ToTagNames(IIDListTags entityWithTags, EntityContext ctx)
+        public static string ToTagNames(this IIDListTags entityWithTags, EntityContext ctx)
         {
             return ToTagNames(entityWithTags.IDLIST_Tags, ctx);
         }
@@ -168,7 +168,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return ToTagNames(tags);
         }
 
-        public static IEnumerable<TagItem> AddTag(string IDLIST_Tags, TagItem tagToAdd, EntityContext ctx)
+        public static IEnumerable<TagItem> AddTag(this string IDLIST_Tags, TagItem tagToAdd, EntityContext ctx)
         {
             return AddTag(IDLIST_Tags, tagToAdd?.ID ?? 0, ctx);
         }
@@ -179,7 +179,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return AddTag(tidList, tagIDToAdd, ctx);
         }
 
-        public static IEnumerable<TagItem> AddTag(IEnumerable<TagItem> tags, long tagIDToAdd, EntityContext ctx)
+        public static IEnumerable<TagItem> AddTag(this IEnumerable<TagItem> tags, long tagIDToAdd, EntityContext ctx)
         {
             IEnumerable<long> tidList = IDList.ToIDs(tags);
             return AddTag(tidList, tagIDToAdd, ctx);
@@ -194,7 +194,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
 
-        public static IEnumerable<TagItem> RemoveTag(string IDLIST_Tags, long tagIDToRemove, EntityContext ctx)
+        public static IEnumerable<TagItem> RemoveTag(this string IDLIST_Tags, long tagIDToRemove, EntityContext ctx)
         {
             List<long> tidList = IDList.ToIDs(IDLIST_Tags).ToList();
             return RemoveTag(tidList, tagIDToRemove, ctx);
@@ -294,12 +294,12 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return !IsPrivate(ownerID);
         }
 
-        public static long GetOwnerSpecifier(RoleAssignment owner)
+        public static long GetOwnerSpecifier(this RoleAssignment owner)
         {
             return owner == null? WellKnownIDs.NullID : owner.ID;
         }
 
-        public static string GetOwnerDbgString(RoleAssignment owner)
+        public static string GetOwnerDbgString(this RoleAssignment owner)
         {
             if (owner != null)
                 return $"private for '{owner.DisplayName}'";
@@ -307,7 +307,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
         /// <summary>True if entity is not nil AND not owned privately.</summary>
-        public static bool IsPublicEntity(BaseOwnedEntity entity)
+        public static bool IsPublicEntity(this BaseOwnedEntity entity)
         {
             return (entity != null && !entity.IsOwnedPrivate());
         }
@@ -377,7 +377,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
         /// <summary>True if entity's owner matches the account</summary>
-        public static bool IsOwner(RoleAssignment account, BaseOwnedEntity entity)
+        public static bool IsOwner(this RoleAssignment account, BaseOwnedEntity entity)
         {
             if (entity == null)
                 return false;
@@ -385,7 +385,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         }
 
         /// <summary>True if the entity is owned privately and its owner matches any of the accounts</summary>
-        public static bool HasSuchOwner(IEnumerable<RoleAssignment> accounts, BaseOwnedEntity entity)
+        public static bool HasSuchOwner(this IEnumerable<RoleAssignment> accounts, BaseOwnedEntity entity)
         {
             if (entity == null || !entity.IsOwnedPrivate())
                 return false;
@@ -410,7 +410,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return false;
         }
 
-        public static bool PublicOrHasParentOwner(BaseOwnedEntity child, BaseOwnedEntity parent)
+        public static bool PublicOrHasParentOwner(this BaseOwnedEntity child, BaseOwnedEntity parent)
         {
             if (parent == null)         // Something is wrong elsewhere
                 return false;
@@ -463,7 +463,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
 
         #region User Access
 
-        public static bool SupportingAllowedActions(RoleAssignment account)
+        public static bool SupportingAllowedActions(this RoleAssignment account)
         {
             bool isRestricted = WellKnownIDs.IsAnOPERATORAccount(account) || WellKnownIDs.IsAnENDUSERAccount(account) || WellKnownIDs.IsATEAMAccount(account);
             return isRestricted;

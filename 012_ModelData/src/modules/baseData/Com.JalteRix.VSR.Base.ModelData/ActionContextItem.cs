@@ -349,6 +349,11 @@ namespace Com.JalteRix.VSR.Base.ModelData
         /// <summary>
         /// Number of starts
         /// </summary>
+        public void IncrementUseCount()
+        {
+            StartedCount = StartedCount + 1;
+        }
+
         virtual public Int32 StartedCount
         {
             get { return StartedCount_PROP; }

@@ -13,7 +13,7 @@ using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.Util.Windows;
 using Com.JalteRix.VSR.Base.ModelData;
-using Com.JalteRix.VSR.Base.ModelData.Generated;
+using static Com.JalteRix.VSR.Base.ModelData.Generated;
 using Com.JalteRix.VSR.Base.PerfMonAndEvents;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.VSR.Base.Settings;
@@ -1119,7 +1119,7 @@ namespace Com.JalteRix.VSR.BE.Backend.Execution
             string requestFile = _Prepare(workdir);
 
             // the SRXPSHost Parameter XML
-            EntityContext ctx = new EntityContext(Com.JalteRix.VSR.Base.ModelData.Generated.ModelSchemaRegistry.Instance);
+            EntityContext ctx = new EntityContext(Com.JalteRix.VSR.Base.ModelData.Generated.ModelSchemaRegistry);
             SRXRequest req = ctx.CreatePublishedEntity<SRXRequest>() as SRXRequest;
             req.jobID = _Job.MyContext_ID;
             req.jobTitle = DisplayName;
