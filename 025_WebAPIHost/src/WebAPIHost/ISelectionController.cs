@@ -137,7 +137,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
                     RequestInfo, type, displayName, ownerId, comment, tagNames);
                 entity.SetComputedProps();
             }
-            _Context.SaveChanges(alreadyLocked: false);
+            _Context.SaveChanges(forcePrimary: false);
 
             // Return result.
             return Ok(ODataHelper.AsQueryable(entity));

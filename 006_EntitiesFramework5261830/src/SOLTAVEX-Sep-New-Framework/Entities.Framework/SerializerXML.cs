@@ -72,7 +72,8 @@ namespace Com.JalteRix.Util.Entities.Framework
                 root.Add(_ToElement(e, withRuntime));
                 count++;
             }
-            var settings = new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false };
+            // entitized line breaks and control characters keep texts (e.g. script reports) as they were
+            var settings = new XmlWriterSettings { Indent = true, NewLineHandling = NewLineHandling.Entitize, CheckCharacters = false };
             using (var xw = XmlWriter.Create(writer, settings))
             {
                 new XDocument(root).Save(xw);
@@ -115,7 +116,11 @@ namespace Com.JalteRix.Util.Entities.Framework
         /// <returns>the number of entities read</returns>
         public int LoadEntities(EntityContext ctx, TextReader reader)
         {
-            var doc = XDocument.Load(reader);
+            XDocument doc;
+            using (var xr = XmlReader.Create(reader, new XmlReaderSettings { CheckCharacters = false }))
+            {
+                doc = XDocument.Load(xr);
+            }
             if (doc.Root == null || doc.Root.Name.LocalName != ROOT)
                 throw new InvalidDataException(string.Format("EntityXML '{0}': root element '{1}' expected", _dbgName, ROOT));
 

@@ -180,7 +180,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
 
 		#region Loading / Saving / Reloading
 
-		public override long SaveChanges(bool final = false)
+		public override long SaveChanges(bool forcePrimary = false)
         {
             _sys.RequestSaving();
             return 0;
