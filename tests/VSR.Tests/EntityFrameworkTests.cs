@@ -10,7 +10,7 @@ namespace VSR.Tests
 {
   public class EntityFrameworkTests
   {
-    static readonly SchemaRegistry Model = Generated.Register();
+    static readonly SchemaRegistry Model = TestEnv.Model;
 
     [Fact]
     public void RegisterGivesEverySchemaAUniqueClassKey()

@@ -11,7 +11,7 @@ namespace VSR.Tests
 {
   public class PersistenceTests : IDisposable
   {
-    static readonly SchemaRegistry Model = Generated.Register();
+    static readonly SchemaRegistry Model = TestEnv.Model;
     readonly string _dir = Path.Combine(Path.GetTempPath(), "vsr-persist-" + Guid.NewGuid().ToString("N"));
     readonly EntityXMLFileStreamProvider _provider = new EntityXMLFileStreamProvider();
 

@@ -29,7 +29,8 @@ namespace Com.JalteRix.Util.Windows
             /// <summary>
             /// Registry Hive HKEY_CLASSES_ROOT
             /// </summary>
-            HKCR
+            HKCR,
+            LocalMachine = HKLM
         } // RegistryHive
 
         private RegistryKey _Key;

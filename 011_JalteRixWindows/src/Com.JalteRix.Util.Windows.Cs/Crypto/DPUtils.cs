@@ -17,7 +17,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
         /// </summary>
         /// <param name="Input">URL, user name <em>etc.</em> to save as secure string</param>
         /// <returns>SecureString instance</returns>
-        public static SecureString StringToSecureString(string Input)
+        public static SecureString StringToSecureString(this string Input)
         {
             SecureString box = new SecureString();
             if (!String.IsNullOrEmpty(Input))
@@ -107,7 +107,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
         /// <param name="value">SecureString instance to access</param>
         /// <param name="useUTF8">Use UTF8 for return value?</param>
         /// <returns>UTF8 encoded byte array. Please make sure to call <see cref="DPUtils.CleanBytes(byte[])"/> when you're done with it.</returns>
-        public static unsafe byte[] SecureStringToBytes(SecureString value, bool useUTF8 = true)
+        public static unsafe byte[] SecureStringToBytes(this SecureString value, bool useUTF8 = true)
         {
             if ((value == null) || (value.Length == 0))
             {

@@ -8,7 +8,7 @@ namespace Com.JalteRix.Util.Windows.CredStore
   /// </summary>
   public class CItemImpl : CItemSimple
   {
-    public CItemImpl(string target, string user)
+    public CItemImpl(string target, string user = null)
       : this(target, user, (System.Security.SecureString)null)
     {
     }

@@ -7,7 +7,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
 {
     public class ConvertDP
     {
-        public enum DPScope { UserScope, MachineScope, ProcessScope };
+        public enum DPScope { UserScope, MachineScope, ProcessScope, NEW_USER = UserScope };
 
         private static MemoryProtectionScope _ToPMScope(DPScope scope)
         {
@@ -224,7 +224,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
         {
             return Convert.ToBase64String(PutPDData(content, context, dpscope));
         }
-        public static byte[] PutPDData(SecureString content, byte[] context, DPScope dpscope, bool useUTF8 = true)
+        public static byte[] PutPDData(SecureString content, byte[] context, DPScope dpscope = DPScope.UserScope, bool useUTF8 = true)
         {
             return PutPDData(DPUtils.SecureStringToBytes(content, useUTF8), context, dpscope);
         }
@@ -271,7 +271,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
             }
         }
 
-        public static SecureString GetPDString(byte[] encBytes, byte[] context, DPScope dpscope, bool useUTF8 = true)
+        public static SecureString GetPDString(byte[] encBytes, byte[] context, DPScope dpscope = DPScope.UserScope, bool useUTF8 = true)
         {
             byte[] plaintxtbytes = null;
             char[] atcOut = null;
@@ -321,6 +321,30 @@ namespace Com.JalteRix.Util.Windows.Crypto
             {
                 DPUtils.CleanBytes(context);
                 DPUtils.CleanBytes(plaintxtbytes);
+            }
+        }
+
+        // .NET 10 has no ProtectedMemory: the buffer (a multiple of 16 bytes) is encrypted in place with a key of
+        // this process, whatever the scope.
+        private enum MemoryProtectionScope { SameProcess, CrossProcess, SameLogon }
+
+        private static class ProtectedMemory
+        {
+            private static readonly byte[] _key = RandomNumberGenerator.GetBytes(32);
+
+            public static void Protect(byte[] data, MemoryProtectionScope scope) { _Crypt(data, true); }
+
+            public static void Unprotect(byte[] data, MemoryProtectionScope scope) { _Crypt(data, false); }
+
+            private static void _Crypt(byte[] data, bool encrypt)
+            {
+                using (var aes = Aes.Create())
+                {
+                    aes.Key = _key;
+                    var iv = new byte[16];
+                    var result = encrypt ? aes.EncryptCbc(data, iv, PaddingMode.None) : aes.DecryptCbc(data, iv, PaddingMode.None);
+                    Buffer.BlockCopy(result, 0, data, 0, data.Length);
+                }
             }
         }
     }
