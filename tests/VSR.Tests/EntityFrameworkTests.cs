@@ -34,7 +34,7 @@ namespace VSR.Tests
       var action = ctx.CreatePrivateEntity<ActionContext>();
       action.SetMyOwner(owner);
       action.Publish();
-      Assert.True(owner.ID > 0 && action.ID > owner.ID);
+      Assert.True(owner.ID > 0 && action.ID > 0);
       Assert.Same(owner, action.GetMyOwner<RoleAssignment>());
       Assert.True(action.IsOwnedPrivate());
 

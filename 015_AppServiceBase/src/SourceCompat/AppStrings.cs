@@ -36,7 +36,6 @@ namespace Com.JalteRix.VSR.Base.Settings
             Variant = VarStrings.AsOperatorTeamEditionApp();
         }
 
-        public static VarStrings Variant = VarStrings.AsDefaults();
 
         public static readonly string Company = "ScriptRunner";
         public static readonly string ProductRaw = "ScriptRunner";
@@ -391,5 +390,8 @@ namespace Com.JalteRix.VSR.Base.Settings
                 public static readonly string ConfigMode = "ConfigMode";
             }
         }
+
+        // last: the defaults read the product strings above, which must be initialized first
+        public static VarStrings Variant = VarStrings.AsDefaults();
     }
 }

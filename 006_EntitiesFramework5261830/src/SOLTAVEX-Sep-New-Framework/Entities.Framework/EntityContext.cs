@@ -8,14 +8,15 @@ namespace Com.JalteRix.Util.Entities.Framework
 {
     /// <summary>
     /// In-memory store of the entities of one model: private ones (created, not yet published) and published ones by ID.
+    /// IDs are unique per table: the base schema below BaseEntity/BaseOwnedEntity (e.g. Role, TagItem, TargetItem).
     /// </summary>
     public class EntityContext : ISchemaRegistry
     {
         private readonly object _lock = new object();
         private readonly ISchemaRegistry _registry;
-        private readonly Dictionary<long, BaseEntity> _published = new Dictionary<long, BaseEntity>();
+        private readonly Dictionary<EntitySchema, Dictionary<long, BaseEntity>> _tables = new Dictionary<EntitySchema, Dictionary<long, BaseEntity>>();
+        private readonly Dictionary<EntitySchema, long> _nextIDs = new Dictionary<EntitySchema, long>();
         private readonly HashSet<BaseEntity> _private = new HashSet<BaseEntity>();
-        private long _nextID = 1;
 
         public EntityContext(ISchemaRegistry registry)
         {
@@ -47,7 +48,7 @@ namespace Com.JalteRix.Util.Entities.Framework
         #region Reading
         public int Size
         {
-            get { lock (_lock) { return _published.Count; } }
+            get { lock (_lock) { return _tables.Values.Sum(t => t.Count); } }
         }
 
         public int GetSize(EntitySchema schema)
@@ -60,7 +61,7 @@ namespace Com.JalteRix.Util.Entities.Framework
         {
             lock (_lock)
             {
-                return _published.Values.Where(e => schema == null || schema.IsDerivedSchema(e.VirtualSchema)).ToList();
+                return _tables.Values.SelectMany(t => t.Values).Where(e => schema == null || schema.IsDerivedSchema(e.VirtualSchema)).ToList();
             }
         }
 
@@ -68,38 +69,65 @@ namespace Com.JalteRix.Util.Entities.Framework
         {
             lock (_lock)
             {
-                return _published.Values.OfType<T>().ToList();
+                return _tables.Values.SelectMany(t => t.Values).OfType<T>().ToList();
             }
         }
 
         /// <summary>The entities with the IDs; IDs that name no entity are left out.</summary>
         public IEnumerable<T> GetEntities<T>(IEnumerable<long> ids, bool validOnly) where T : BaseEntity
         {
-            var result = new List<T>();
-            foreach (var id in ids)
-            {
-                var e = GetEntity<T>(id);
-                if (e != null)
-                    result.Add(e);
-                else if (!validOnly && id != 0)
-                    Log.FrmWrk.DebugFormat("{0}: unknown ID {1} left out", typeof(T).Name, id);
-            }
-            return result;
+            return _GetEntities(_GetSchema(typeof(T)), ids, validOnly).OfType<T>().ToList();
         }
 
         public IEnumerable<BaseEntity> GetEntities(EntitySchema schema, IEnumerable<long> ids, bool validOnly)
         {
-            return GetEntities<BaseEntity>(ids, validOnly).Where(e => schema.IsDerivedSchema(e.VirtualSchema)).ToList();
+            return _GetEntities(schema, ids, validOnly);
+        }
+
+        List<BaseEntity> _GetEntities(EntitySchema schema, IEnumerable<long> ids, bool validOnly)
+        {
+            var result = new List<BaseEntity>();
+            foreach (var id in ids)
+            {
+                var e = _GetEntity(schema, id);
+                if (e != null)
+                    result.Add(e);
+                else if (!validOnly && id != 0)
+                    Log.FrmWrk.DebugFormat("{0}: unknown ID {1} left out", schema.ClassName, id);
+            }
+            return result;
         }
 
         public T GetEntity<T>(long id) where T : BaseEntity
         {
-            BaseEntity e;
+            return _GetEntity(_GetSchema(typeof(T)), id) as T;
+        }
+
+        /// <summary>The published entity of the schema's table (any table for the framework roots) with the ID.</summary>
+        internal BaseEntity _GetEntity(EntitySchema schema, long id)
+        {
             lock (_lock)
             {
-                _published.TryGetValue(id, out e);
+                BaseEntity e;
+                if (schema != BaseEntity.Schema && schema != BaseOwnedEntity.Schema)
+                {
+                    Dictionary<long, BaseEntity> table;
+                    return (_tables.TryGetValue(schema.BaseSchema, out table) && table.TryGetValue(id, out e) && schema.IsDerivedSchema(e.VirtualSchema)) ? e : null;
+                }
+                foreach (var table in _tables.Values)
+                    if (table.TryGetValue(id, out e) && schema.IsDerivedSchema(e.VirtualSchema))
+                        return e;
+                return null;
             }
-            return e as T;
+        }
+
+        Dictionary<long, BaseEntity> _Table(BaseEntity e)
+        {
+            var key = e.VirtualSchema.BaseSchema;
+            Dictionary<long, BaseEntity> table;
+            if (!_tables.TryGetValue(key, out table))
+                _tables[key] = table = new Dictionary<long, BaseEntity>();
+            return table;
         }
         #endregion
 
@@ -146,7 +174,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             }
         }
 
-        EntitySchema _GetSchema(Type type)
+        internal EntitySchema _GetSchema(Type type)
         {
             var schema = _registry.GetRegisteredSchema(type);
             if (schema == null)
@@ -166,7 +194,8 @@ namespace Com.JalteRix.Util.Entities.Framework
             {
                 if (e._published && e._ctx == this)
                     return;
-                if (insertID && e.ID != 0 && _published.ContainsKey(e.ID))
+                var table = _Table(e);
+                if (insertID && e.ID != 0 && table.ContainsKey(e.ID))
                 {
                     var msg = string.Format("Can't publish {0}: ID {1} is taken", e.ToStringD(), e.ID);
                     if (throwOnError) throw new InvalidOperationException(msg);
@@ -174,7 +203,11 @@ namespace Com.JalteRix.Util.Entities.Framework
                     return;
                 }
                 if (!insertID || e.ID == 0)
-                    e._SetID(_nextID);
+                {
+                    long next;
+                    _nextIDs.TryGetValue(e.VirtualSchema.BaseSchema, out next);
+                    e._SetID(Math.Max(next, 1));
+                }
                 if (e._ctx != null && e._ctx != this)
                     e._ctx._Forget(e);
                 _private.Remove(e);
@@ -189,19 +222,22 @@ namespace Com.JalteRix.Util.Entities.Framework
 
         void _Insert(BaseEntity e)
         {
-            _published[e.ID] = e;
+            _Table(e)[e.ID] = e;
             e._published = true;
-            if (e.ID >= _nextID)
-                _nextID = e.ID + 1;
+            long next;
+            var key = e.VirtualSchema.BaseSchema;
+            if (!_nextIDs.TryGetValue(key, out next) || e.ID >= next)
+                _nextIDs[key] = e.ID + 1;
         }
 
         internal void _ChangeID(BaseEntity e, long id)
         {
             lock (_lock)
             {
-                if (_published.ContainsKey(id))
+                var table = _Table(e);
+                if (table.ContainsKey(id))
                     throw new InvalidOperationException(string.Format("Can't change the ID of {0}: ID {1} is taken", e.ToStringD(), id));
-                _published.Remove(e.ID);
+                table.Remove(e.ID);
                 e._SetID(id);
                 _Insert(e);
             }
@@ -213,7 +249,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             {
                 _private.Remove(e);
                 if (e._published)
-                    _published.Remove(e.ID);
+                    _Table(e).Remove(e.ID);
                 e._published = false;
                 e._ctx = null;
             }
@@ -229,7 +265,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             {
                 foreach (var p in e.VirtualSchema.GetSpecificMembers<SchemaNavRProperty>().Where(p => !(p is SchemaNavMNProperty) && p.HasTag(DYNTAGS.DELETECASCADE)).ToList())
                     DeleteEntities(e.Navigate(p));
-                foreach (var mn in _GetEntities(null).Where(x => x is IMN && (((IMN)x).GetToM_ID() == e.ID || ((IMN)x).GetToN_ID() == e.ID)))
+                foreach (var mn in _GetEntities(null).Where(x => x is IMN && (((IMN)x).GetToMBase() == e || ((IMN)x).GetToNBase() == e)))
                     _Forget(mn);
             }
             _Forget(e);
@@ -252,7 +288,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             {
                 foreach (var p in other.VirtualSchema.GetSpecificMembers<SchemaNavLProperty>())
                 {
-                    if ((long)p.GetData(other) == id && p.TargetSchema.IsDerivedSchema(schema))
+                    if ((long)p.GetData(other) == id && p.TargetSchema.BaseSchema == schema.BaseSchema)
                         p.SetDataPrivileged(other, 0L);
                 }
             }
@@ -270,7 +306,7 @@ namespace Com.JalteRix.Util.Entities.Framework
                 {
                     long id = (long)p.GetData(e);
                     if (id == 0 || e is IMN) continue;
-                    var target = GetEntity<BaseEntity>(id);
+                    var target = _GetEntity(p.TargetSchema, id);
                     if (target == null || !p.TargetSchema.IsDerivedSchema(target.VirtualSchema))
                     {
                         Log.FrmWrk.WarnFormat("Clearing invalid pointer {0}.{1} = {2}", e.ToStringD(), p.Name, id);

@@ -306,6 +306,31 @@ namespace Com.JalteRix.VSR.Base.Settings
 			SetOrClearRegBool(AppStrings.INI.General.ArchiveVersions, changed, ArchiveVersionsDefault);
 		}
 
+		public long GetISEMode()
+		{
+			return _INI.GetLong(AppStrings.INI.General.Section, AppStrings.INI.General.ISEMode, AppStrings.INI.General.ISEOFF);
+		}
+
+		public bool GetCheckInRequiresComment()
+		{
+			return _INI.GetBool(AppStrings.INI.General.Section, AppStrings.INI.General.ISERequireComment, false);
+		}
+
+		public bool GetStartASREnabled()
+		{
+			return _INI.GetBool(AppStrings.INI.StartASR.Section, AppStrings.INI.StartASR.Enabled, false);
+		}
+
+		public long GetStartASRDynTargetMode()
+		{
+			return _INI.GetLong(AppStrings.INI.StartASR.Section, AppStrings.INI.StartASR.DynTargetMode, AppStrings.INI.StartASR.DynTargetOFF);
+		}
+
+		public bool GetStartASRDynTargetForce()
+		{
+			return _INI.GetBool(AppStrings.INI.StartASR.Section, AppStrings.INI.StartASR.DynTargetForce, false);
+		}
+
 		public STSOptions GetSTSOptions()
 		{
 			return new STSOptions()

@@ -14,7 +14,7 @@ using System.Linq;
 namespace Com.JalteRix.VSR.Base.Services
 {
 
-    public class ConfigHelper
+    public static class ConfigHelper
     {
 
         /* Config Helper: Roles, Connectors */
@@ -61,7 +61,7 @@ namespace Com.JalteRix.VSR.Base.Services
             }
         } // ResetRoleRights
 
-        public static string[] GetRoleStrings(Role role)
+        public static string[] GetRoleStrings(this Role role)
         {
             List<string> list = new List<string>();
             if (role.ActionEditor) { list.Add("ActionEditor"); }
@@ -371,7 +371,7 @@ namespace Com.JalteRix.VSR.Base.Services
             return hasRunflags(runFlags) ? runFlags[RUNFLAGS_WAITTIME] : 0;
         } // getWaitTime
 
-        public static int getFlags(int[] runFlags)
+        public static int getFlags(this int[] runFlags)
         {
             return hasFlags(runFlags) ? runFlags[RUNFLAGS_FLAGS] : 0;
         } // getFlags
@@ -403,7 +403,7 @@ namespace Com.JalteRix.VSR.Base.Services
             return isFlagSet(runFlags, RUNFLAGS_STAGEMODEMASK);
         } // isStageMode
 
-        public static bool isQueryExec(int[] runFlags)
+        public static bool isQueryExec(this int[] runFlags)
         {
             return isFlagSet(runFlags, RUNFLAGS_ISQUERYMASK);
         } // isQueryExec
@@ -418,7 +418,7 @@ namespace Com.JalteRix.VSR.Base.Services
             return isFlagSet(runFlags, RUNFLAGS_ISLOCALMASK);
         } // isLocalExec
 
-        public static int[] setLocalExec(int[] runFlags, bool value)
+        public static int[] setLocalExec(this int[] runFlags, bool value)
         {
             return setFlag(runFlags, RUNFLAGS_ISLOCALMASK, value);
         } // setLocalExec
@@ -489,12 +489,12 @@ namespace Com.JalteRix.VSR.Base.Services
             return !string.IsNullOrEmpty(getParamSetOrEmpty(options));
         } // hasParamSet
 
-        public static string getReasonOrEmpty(string[] options)
+        public static string getReasonOrEmpty(this string[] options)
         {
             return _getValueOrEmpty(options, RUNOPTIONS_REASON);
         } // getReasonOrEmpty
 
-        public static string getNotisOrEmpty(string[] options)
+        public static string getNotisOrEmpty(this string[] options)
         {
             return _getValueOrEmpty(options, RUNOPTIONS_NOTIS);
         } // getNotisOrEmpty
