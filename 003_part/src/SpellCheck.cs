@@ -117,7 +117,7 @@ namespace JalteRix.SharedComponents.Security
 				CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(aes.Key, aes.IV), CryptoStreamMode.Read);
 				byte[] outBytes = new byte[input.Length];
 
-				cs.Read(outBytes, 0, outBytes.Length);
+				cs.ReadAtLeast(outBytes, outBytes.Length, false); // to the end: one Read may return less
 
 				cs.Close();
 				ms.Close();

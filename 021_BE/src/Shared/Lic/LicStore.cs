@@ -14,25 +14,9 @@ namespace Com.JalteRix.Shared.CredStore
     /// <summary>
     /// Implementierung des serverseitigen CredentialStore
     /// </summary>
-    internal class LicStore : ICredStore, IPwdStore
+    internal partial class LicStore : ICredStore, IPwdStore
     {
         internal LicStore() { }
-
-        #region Implementation of ICredStore
-
-        public CItem GetItem(string id, CItem access = null, string usage = "")
-        {
-            return GetItem(id, out var error, access, usage);
-        }
-
-        public CItem GetItem(string id, out string error, CItem access = null, string usage = "")
-        {
-            error = "";
-            LicenseOperations.GetData(id);
-            throw new NotImplementedException();
-        }
-
-        #endregion
 
         #region Initialization
 
@@ -126,74 +110,4 @@ namespace Com.JalteRix.Shared.CredStore
 
         #endregion
     }
-
-    /// <summary>
-    /// Slot Merging <=> XOR
-    /// </summary>
-    static internal class SlotStrings
-    {
-        #region global constants
-
-        public static readonly char PRAEFIX_CREDSTORE_SEPARATOR = ':';
-        public static readonly string PRAEFIX_CREDSTORE_FILTER = "*";
-        public static readonly string PRAEFIX_CREDSTORE = "ASR";
-        public static readonly string PRAEFIX_CREDSTORE0 = PRAEFIX_CREDSTORE + '0';
-        public static readonly string PRAEFIX_CREDSTOREX = PRAEFIX_CREDSTORE + 'X';
-        public static readonly string PRAEFIX_CREDSTORE_CURR = PRAEFIX_CREDSTORE0;
-
-        public static readonly string PRAEFIX_CREDSTOREY = PRAEFIX_CREDSTORE + 'Y';
-        public static readonly string PRAEFIX_CREDSTOREV = PRAEFIX_CREDSTORE + 'V';
-
-        #endregion
-
-        #region Extentions
-
-        public static bool IsCREDSTOREY(string key)
-        {
-            string kp = key.GetPrefix(PRAEFIX_CREDSTORE_SEPARATOR);
-            return kp.Equals(PRAEFIX_CREDSTOREY, StringComparison.OrdinalIgnoreCase);
-        }
-        public static bool IsCREDSTOREV(string key)
-        {
-            string kp = key.GetPrefix(PRAEFIX_CREDSTORE_SEPARATOR);
-            return kp.Equals(PRAEFIX_CREDSTOREV, StringComparison.OrdinalIgnoreCase);
-        }
-
-        #endregion
-
-        #region XOR Helpers
-
-        static byte Merge(byte b, int idx)
-        {
-            byte c = (new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 })[idx % 16];
-            return (byte)(b ^ c);
-        }
-
-        static internal void Merge(byte[] stream, int offset = 0, int len = 0)
-        {
-            if (offset < 0) offset = 0;
-            if (offset > stream.Length) offset = stream.Length;
-            if (len <= 0 || len > stream.Length - offset) len = stream.Length - offset;
-            for (int i = 0; i < len; ++i)
-            {
-                stream[i + offset] = Merge(stream[i + offset], i);
-            }
-        }
-
-        static internal void Merge(byte[] stream1, byte[] stream2, int offset = 0, int len = 0)
-        {
-            if (stream2 == null || stream2.Length == 0) return;
-            if (offset < 0) offset = 0;
-            if (offset > stream1.Length) offset = stream1.Length;
-            if (len <= 0 || len > stream1.Length - offset) len = stream1.Length - offset;
-            int sLen = stream2.Length;
-            for (int i = offset; i < len + offset; ++i)
-            {
-                stream1[i] ^= stream2[i % sLen];
-            }
-        }
-
-        #endregion
-    }
-
 }

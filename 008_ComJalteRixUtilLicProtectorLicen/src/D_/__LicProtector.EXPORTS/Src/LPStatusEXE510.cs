@@ -7,6 +7,7 @@ namespace LicProtector
     public enum LPStatusEXE510
     {
         lpLicencePassed = 0,
+        lpLicSuccess = lpLicencePassed,
 
         lpLicenceDemoMode = 0x1,
         lpSignalIsAlreadySet = 0x1,

@@ -1,7 +1,7 @@
 using System;
 
 using Com.JalteRix.Util.INI;
-using Com.JalteRix.Util.LicProtector.Utils;
+using Crypto = Com.JalteRix.Util.Windows.Crypto;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.Util.Windows;
 using Com.JalteRix.VSR.Base.ModelData;
@@ -60,6 +60,11 @@ UwL7JkAqKXsd8FQhsVKKhh2rAVV7YQEAAA1AHTxpJs8Hx3kKdegPydUOwPDI";
         }
 
         internal override bool CheckUserLicense(LicenseModule mod, LicInfo currLic, string username, bool enable = false)
+        {
+            return true;
+        }
+
+        internal override bool ExistUserLicense(LicenseModule mod, LicInfo currLic, string username)
         {
             return true;
         }

@@ -7,10 +7,7 @@ using Com.JalteRix.Util.Util;
 using Com.JalteRix.VSR.BE.License;
 
 namespace Com.JalteRix.Shared.CredStore {
-    internal class LicStore : IPwdStore {
-        internal LicStore() {
-        }
-
+    internal partial class LicStore : IPwdStore {
         public CItem GetItem(string id, CItem access = null, string usage = "") {
             string error = "";
             return GetItem(id, out error, access, usage);
@@ -38,14 +35,5 @@ namespace Com.JalteRix.Shared.CredStore {
                 return _item.Copy();
             }
         }
-
-        public static readonly char PRAEFIX_CREDSTORE_SEPARATOR = ':';
-        public static readonly string CREDSTOREKEY_EOUT = "5E46FC0C-A220-4EB9-B647-C62000FE0922";
-        public static readonly string CREDSTOREKEY_EIN = "8FF8900E-1D9C-4A6E-B040-81DFF3A02BF5";
-        public static readonly string CREDSTOREKEY_SQL = "F5B5B68D-487C-4839-8AA2-E7DF4F0DA42D";
-        public static readonly string CREDSTOREKEY_PWD = "8F35CFA4-8821-48D0-91A8-A4ACD5506FC6";
-        public static readonly string CREDSTOREKEY_EUL = "B958A9AA-5635-482D-B13D-056D91AE9CCA";
-        public static readonly string CREDSTOREKEY_AUL = "013ECF5E-F4DD-4EB8-908A-DAAAAF428005";
-        public static readonly string PRAEFIX_CREDSTOREY = "ASRY";
     }
 }
