@@ -71,9 +71,6 @@ namespace VSR.Tests
       Assert.Equal("srv01", ctx.GetEntity<Target>(target.ID).DisplayName);
       Assert.Equal(1, ctx.Size);
 
-      var copy = new EntityContext(ctx);
-      Assert.Equal("srv01", copy.GetEntity<Target>(target.ID).DisplayName);
-      Assert.NotSame(target, copy.GetEntity<Target>(target.ID));
     }
 
     [Fact]

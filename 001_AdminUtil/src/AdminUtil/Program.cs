@@ -620,7 +620,7 @@ namespace ASRAdmin
 
         private static void Pass4(IEntityXMLStreamProvider provider, string basefolder, string actionpack, EntityContext dstctx)
         {
-            var dstfolder = Path.Combine(basefolder, "ActionPack", actionpack);
+            var dstfolder = Path.Combine(basefolder, "ActionPack");
             if (!Directory.Exists(dstfolder))
             {
                 RuntimeFeedback.InfoEvent("  Creating {0}...", dstfolder);

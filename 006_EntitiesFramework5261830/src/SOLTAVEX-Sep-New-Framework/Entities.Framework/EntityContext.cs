@@ -23,17 +23,10 @@ namespace Com.JalteRix.Util.Entities.Framework
             _registry = registry;
         }
 
-        /// <summary>A copy of all published entities, with their IDs.</summary>
+        /// <summary>A new, empty context of the other one's model (e.g. for an export, or a what-if run).</summary>
         public EntityContext(EntityContext other)
             : this(other._registry)
         {
-            foreach (var e in other._GetEntities(null))
-            {
-                var copy = e.VirtualSchema.CreateEntity();
-                BaseEntity._CopyRaw(copy, e);
-                copy._ctx = this;
-                _Insert(copy);
-            }
         }
 
         #region ISchemaRegistry

@@ -225,7 +225,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             EntityContext ctx = whatif ? new EntityContext(dstctx) : dstctx;
 
             // Optional: Transfer tagname
-            var dstTag = _TransferTagItem(tagname, dstctx);
+            var dstTag = _TransferTagItem(tagname, ctx);
 
             // Transfer scripts
             Log.ASR.InfoFormat("Transferring {0} ScriptProxy and {1} ParamProxy instances...", srcScripts.Length, srcParams.Length);

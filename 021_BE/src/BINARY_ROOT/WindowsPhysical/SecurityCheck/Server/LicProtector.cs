@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Security;
 
@@ -73,10 +74,11 @@ namespace Com.JalteRix.VSR.BE.License
                 return lic;
             }
 
+            // no licence file: no licence; a licence file that does not open or validate: an invalid licence
             LastError = string.IsNullOrEmpty(_wrapper.LastError) ? "No license" : _wrapper.LastError;
             var none = new LicFull();
             none.DisplayName = "no license";
-            none.LicenseType = LicenseTypes.None;
+            none.LicenseType = File.Exists(_config.LicFile ?? "") ? LicenseTypes.Invalid : LicenseTypes.None;
             none.Comment = LastError;
             _SetExpiry(none, DateTime.MinValue);
             return none;
