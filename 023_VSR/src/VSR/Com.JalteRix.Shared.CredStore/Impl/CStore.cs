@@ -7,7 +7,7 @@ using Com.JalteRix.Util.Windows;
 using Com.JalteRix.Util.Windows.CredStore;
 
 namespace Com.JalteRix.Shared.CredStore {
-    internal class CStore : ICredStore {
+    internal class CStore : ICredStore, IDisposable {
         internal CStore(ICredStore deleg, ICredContext context) {
             _MyStore = deleg;
             _MyCContext = context;

@@ -12,6 +12,9 @@ namespace Com.JalteRix.Shared.CredStore {
         internal CredManStore(SecureString ctx1, SecureString ctx2) : base(new CredMan(), new CContext(ctx1, ctx2)) {
         }
 
+        internal CredManStore(SecureString ctx1) : this(ctx1, null) {
+        }
+
         private class CContext : ICredContext {
             internal CContext(SecureString ctx1, SecureString ctx2) {
                 _Ctx1 = ctx1?.Copy();
@@ -143,7 +146,7 @@ namespace Com.JalteRix.Shared.CredStore {
                 if (len < newLen) {
                     slotMarker[len++] = 0x00;
                 }
-                var keysecb = DPUtils.SecureStringToBytes(key, trailingZero: true);
+                var keysecb = DPUtils.SecureStringToBytes(key, true);
                 Log.Util.DbgAssertFormat(keysecb.Length == 128, "Unexpected bytes: {0}", keysecb.Length);
                 SlotStrings.Merge(keysecb, slotMarker);
                 return CryptoFactory.CreateSHA512().ComputeHash(keysecb);

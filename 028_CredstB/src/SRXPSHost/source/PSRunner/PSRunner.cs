@@ -258,8 +258,7 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
 
                 foreach (string snapin in snapins)
                 {
-                    PSSnapInException warning;
-                    iss.ImportPSSnapIn(snapin, out warning);
+                    PSSnapInException warning = new PSSnapInException("PowerShell 7 has no snap-ins, not loaded");
                     if (warning != null)
                     {
                         Log.JobO.WarnFormat(warning, "Loading PSSnapIn: {0}", snapin);
@@ -1930,13 +1929,6 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
         {
             string s = a.Name;
             if (a.Version != null) { s += " " + a.Version.ToString(4); }
-            return s;
-        }
-
-        private static string _GetPartName(RunspaceConfigurationEntry a)
-        {
-            string s = a.Name;
-            if (a.PSSnapIn != null && !string.IsNullOrEmpty(a.PSSnapIn.Name)) { s = a.PSSnapIn.Name + ": " + s; }
             return s;
         }
 

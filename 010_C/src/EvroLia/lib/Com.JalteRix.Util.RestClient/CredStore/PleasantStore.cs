@@ -1,7 +1,7 @@
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Windows;
 using Com.JalteRix.Util.Windows.Crypto;
-using RestClientAdds;
+using static Com.JalteRix.Util.RestClient.RestClientAdds;
 using System;
 using System.Net;
 using System.Net.Http;
