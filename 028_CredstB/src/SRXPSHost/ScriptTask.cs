@@ -27,9 +27,6 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost {
                 xml = File.ReadAllText(job, Encoding.UTF8);
             }
             Log.JobO.InfoFormat("Read {0} characters of request XML from {1}.", xml.Length, decode ? "STDIN" : job);
-            if (debug) {
-                Log.JobO.Debug(xml);
-            }
 
             Generated.Register();
             EntityContext ctx = new EntityContext(Generated.ModelSchemaRegistry);
