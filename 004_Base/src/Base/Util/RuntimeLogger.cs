@@ -34,9 +34,9 @@ namespace Com.JalteRix.Util.Util {
 
         public string BlockName { get; private set; }
 
-        /// <summary>The time since the start, formatted for logging.</summary>
-        public string Elapsed {
-            get { return string.Format("{0} ms", _watch.ElapsedMilliseconds); }
+        /// <summary>The time since the start.</summary>
+        public TimeSpan Elapsed {
+            get { return _watch.Elapsed; }
         }
 
         public void Dispose() {

@@ -251,23 +251,28 @@ namespace Com.JalteRix.Util.Entities.Framework
 
         #region Deleting
         /// <summary>Removes the entity, the MN rows that link it and the children it deletes in cascade; it becomes a zombie.</summary>
-        public void DeleteEntity(BaseEntity e)
+        /// <returns>How many entities were deleted: the entity and its cascade, without the MN rows.</returns>
+        public int DeleteEntity(BaseEntity e)
         {
-            if (e == null || e._ctx != this) return;
+            if (e == null || e._ctx != this) return 0;
+            int num = 1;
             if (e._published)
             {
                 foreach (var p in e.VirtualSchema.GetSpecificMembers<SchemaNavRProperty>().Where(p => !(p is SchemaNavMNProperty) && p.HasTag(DYNTAGS.DELETECASCADE)).ToList())
-                    DeleteEntities(e.Navigate(p));
+                    num += DeleteEntities(e.Navigate(p));
                 foreach (var mn in _GetEntities(null).Where(x => x is IMN && (((IMN)x).GetToMBase() == e || ((IMN)x).GetToNBase() == e)))
                     _Forget(mn);
             }
             _Forget(e);
+            return num;
         }
 
-        public void DeleteEntities(IEnumerable<BaseEntity> entities)
+        public int DeleteEntities(IEnumerable<BaseEntity> entities)
         {
+            int num = 0;
             foreach (var e in entities.ToList())
-                DeleteEntity(e);
+                num += DeleteEntity(e);
+            return num;
         }
 
         /// <summary>Deletes the entity and clears the pointers (NavL) of other entities to it.</summary>

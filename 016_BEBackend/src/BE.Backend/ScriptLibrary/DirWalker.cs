@@ -47,7 +47,8 @@ namespace Com.JalteRix.VSR.BE.Backend.ScriptLibrary
             IEnumerable<FileInfo> files = null;
             try
             {
-                files = dir.GetFiles("*.ps1").Concat(dir.GetFiles("*.vbs"));
+                var anyCase = new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive, IgnoreInaccessible = false, AttributesToSkip = 0 };
+                files = dir.GetFiles("*.ps1", anyCase).Concat(dir.GetFiles("*.vbs", anyCase));
             }
             catch (UnauthorizedAccessException ex)
             {

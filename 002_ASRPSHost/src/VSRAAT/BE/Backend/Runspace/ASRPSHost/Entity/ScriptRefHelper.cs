@@ -6,7 +6,7 @@ using System.Linq;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.PowerShell;
-using Com.JalteRix.Util.PowerShell.ScriptParser;
+using static Com.JalteRix.Util.PowerShell.ScriptParser;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.VSR.Base.ModelData;
 
