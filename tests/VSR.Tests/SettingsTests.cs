@@ -16,20 +16,10 @@ namespace VSR.Tests
 {
   public class SettingsTests
   {
-    // the service's settings key, as the installer creates it; the data folders point into the test folder
-    static AppEnv ServiceEnv(string name)
-    {
-      string key = Path.Combine(TestEnv.WindowsRoot, "registry", "HKEY_LOCAL_MACHINE", "software", "vsr-" + name);
-      Directory.CreateDirectory(Path.Combine(key, "general"));
-      var env = new AppEnv(new INIRegistry(INIRegistry.RegistryHive.LocalMachine, @"Software\vsr-" + name, false));
-      env.SetOrClearRegString(AppStrings.INI.General.ProgramData, Path.Combine(TestEnv.WindowsRoot, "data-" + name));
-      return env;
-    }
-
     [Fact]
     public void AppEnvReadsDefaultsAndChangedSettings()
     {
-      var env = ServiceEnv("appenv");
+      var env = TestEnv.ServiceEnv("appenv");
       Assert.Equal(AppStrings.DefaultIPPort, env.GetIPPort());
       Assert.Empty(env.GetCorsOrigins());
       Assert.False(env.GetStartASREnabled());
@@ -48,7 +38,7 @@ namespace VSR.Tests
     [Fact]
     public void ConfigIsCreatedWhenMissingThenLoadedWithBackup()
     {
-      var env = ServiceEnv("config");
+      var env = TestEnv.ServiceEnv("config");
       string file = env.GetEntityXMLPath(), backup = file + ".bak";
       var version = new Version(5, 2, 6183, 1);
       Assert.ThrowsAny<IOException>(() => ConfigHelper.CreateHandlerAndLoadConfig(env, TestEnv.Model, file));
@@ -77,7 +67,7 @@ namespace VSR.Tests
     [Fact]
     public void ServiceBaseMovesToAFreePort()
     {
-      var env = ServiceEnv("port");
+      var env = TestEnv.ServiceEnv("port");
       var listener = new TcpListener(IPAddress.Loopback, 0);
       listener.Start();
       try

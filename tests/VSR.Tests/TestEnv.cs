@@ -3,7 +3,9 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Com.JalteRix.Util.Entities.Framework;
+using Com.JalteRix.Util.Windows;
 using Com.JalteRix.VSR.Base.ModelData;
+using Com.JalteRix.VSR.Base.Settings;
 
 namespace VSR.Tests
 {
@@ -14,6 +16,16 @@ namespace VSR.Tests
 
     // the server model, registered once (schema initialization is not for concurrent callers)
     internal static readonly SchemaRegistry Model = Generated.Register();
+
+    // the service's settings key, as the installer creates it; the data folders point into the test folder
+    internal static AppEnv ServiceEnv(string name)
+    {
+      string key = Path.Combine(WindowsRoot, "registry", "HKEY_LOCAL_MACHINE", "software", "vsr-" + name);
+      Directory.CreateDirectory(Path.Combine(key, "general"));
+      var env = new AppEnv(new INIRegistry(INIRegistry.RegistryHive.LocalMachine, @"Software\vsr-" + name, false));
+      env.SetOrClearRegString(AppStrings.INI.General.ProgramData, Path.Combine(WindowsRoot, "data-" + name));
+      return env;
+    }
 
     [DllImport("libc")]
     static extern int setenv(string name, string value, int overwrite);

@@ -1153,7 +1153,7 @@ namespace Com.JalteRix.VSR.BE.Backend.Execution
 
             if (asRunAs && requireCredMan)
             {
-                string effectiveID = _EffectiveTarget.ID;
+                long effectiveID = _EffectiveTarget.ID;
                 if (effectiveID == WellKnownIDs.ID_TARGETITEM_LOCALEXECUTION)
                 {
                     // most common case: EXECUTION ENGINE sets effective target for RunAs support - use it's locality setting...
