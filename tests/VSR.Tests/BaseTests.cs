@@ -152,7 +152,7 @@ namespace VSR.Tests
       Assert.Equal("CREDSTOREV", key.GetPrefix(':'));
       Assert.Equal("secret", key.RemovePrefix(':'));
       Assert.Equal("", "plain".GetPrefix(':'));
-      Assert.Equal(new[] { "v", "display|x" }, "v|display|x".CheckPrefix("|"));
+      Assert.Equal(new[] { "v", "display|x" }, "v|display|x".CheckPrefix('|'));
 
       var names = new List<string> { "Mod1" };
       Assert.False(names.AddIfNew("mod1", false));

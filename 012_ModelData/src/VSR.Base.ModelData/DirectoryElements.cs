@@ -54,7 +54,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
         dirKeyDN = keyDn,
         SimpleName = keySam,
         UPN = keyUpn,
-        LDAPString = keyAdsPath,
+        LDAPString = keyDn,
         Custom = keyCustom,
         ObjectGUID = keyObjectGUID,
     }

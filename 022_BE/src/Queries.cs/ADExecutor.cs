@@ -6,6 +6,7 @@ namespace Com.JalteRix.VSR.BE.Queries
     using System.Security.AccessControl;
     using System.Security.Principal;
     using System.Text;
+    using System.Threading;
     using Com.JalteRix.Util.DirectoryServices;
     using Com.JalteRix.Util.Logging;
     using Com.JalteRix.Util.Util;
@@ -40,6 +41,61 @@ namespace Com.JalteRix.VSR.BE.Queries
                 dom = ADDomain.GetDomain( domain, citem );
             }
             return dom;
+        }
+
+        /// <summary>
+        /// Searches the query's domain by its options: the kind of search, the scope (an OU or, for members, a group), the
+        /// attribute, user and group filters or a raw LDAP filter; keys and display strings as the query chooses them.
+        /// </summary>
+        public override QueryResult GetQueryData( ISelection sel, int maxcount, string filter, ParamStringValues inputdata, QueryContext qc, CancellationToken cancelToken )
+        {
+            var query = sel as QueryDir;
+            var adFilter = new ADFilter( query );
+            using ( var dom = _GetADDomain( query ) )
+            {
+                string scope = query.ValDirScope.Trim();
+                string root = string.IsNullOrEmpty( scope ) ? dom.AdsPath : dom.NormalizeToAdsPath( scope );
+                string[] props = adFilter.getDisplayAttributes();
+                Dictionary<string, ADObject> results;
+                switch ( query.OptDirSearch )
+                {
+                    case DirSearchOptions.dirOptMembers:
+                        var group = dom.GetDomainElement( root ) as ADGroup;
+                        if ( group == null )
+                            return QueryResult.CreateWithError( string.Format( "'{0}' is not a group.", scope ) );
+                        var category = _ToADCategory( query.OptDirFltElemType );
+                        results = query.OptDirFltNested ? group.GetNestedMembers( category ) : group.GetMembers( category );
+                        break;
+
+                    case DirSearchOptions.dirOptMemberOf:
+                        results = dom.GetDomainElement( root ).GetGroups();
+                        break;
+
+                    case DirSearchOptions.dirOptLDAPFilter:
+                        results = dom.FindAll( query.OptDirFltLdap, root, new string[0], props );
+                        break;
+
+                    default:
+                        object flag = null;
+                        bool hasFlag = true;
+                        if ( query.OptDirFltUserProp != DirFltUserProps.fltAll )
+                        {
+                            flag = query.OptDirFltUserProp == DirFltUserProps.fltOnlyLocked ? ADS_UserAccountControl.LOCKOUT : ADS_UserAccountControl.ACCOUNTDISABLE;
+                            hasFlag = query.OptDirFltUserProp != DirFltUserProps.fltEnabled;
+                        }
+                        else if ( query.OptDirFltGroupProp != DirFltGroupProps.fltAll )
+                        {
+                            flag = ADS_GroupType.Security;
+                            hasFlag = query.OptDirFltGroupProp == DirFltGroupProps.fltSecurityGroup;
+                        }
+                        var attributes = string.IsNullOrEmpty( query.OptDirFltAttribute ) ? null
+                            : new Dictionary<string, string> { { query.OptDirFltAttribute, query.OptDirFltValue } };
+                        results = dom.FindAll( "*", root, new string[0], props, _ToADCategory( query.OptDirSearch ), ADSearchScope.SubTree, 0, flag, hasFlag, attributes );
+                        results = _FilterScopeOU( results ?? new Dictionary<string, ADObject>(), scope );
+                        break;
+                }
+                return adFilter.FilterT( ( results ?? new Dictionary<string, ADObject>() ).Values, maxcount, filter, query.FilterWithCase, query.FilterWithKeys );
+            }
         }
 
         protected static bool _hasSAMInput( DirSearchOptions opt )

@@ -190,11 +190,11 @@ namespace Com.JalteRix.Util.Util {
         }
 
         /// <summary>Splits at the first separator into [prefix, rest]; no separator gives [value].</summary>
-        public static string[] CheckPrefix(this string value, string sep) {
+        public static string[] CheckPrefix(this string value, char sep) {
             if (value == null)
                 return new string[] { string.Empty };
-            int ix = string.IsNullOrEmpty(sep) ? -1 : value.IndexOf(sep, StringComparison.Ordinal);
-            return ix < 0 ? new string[] { value } : new string[] { value.Substring(0, ix), value.Substring(ix + sep.Length) };
+            int ix = value.IndexOf(sep);
+            return ix < 0 ? new string[] { value } : new string[] { value.Substring(0, ix), value.Substring(ix + 1) };
         }
 
         /// <summary>Adds prefix and suffix to each entry of the list.</summary>

@@ -54,4 +54,25 @@ namespace Com.JalteRix.Util.DirectoryServices
     /// </summary>
     string FirstName { get; }
   }
+
+  /// <summary>
+  /// Represents a AD Group Object.
+  /// </summary>
+  public interface IGroup : IADObject, ISid, ISAMAccount
+  {
+  }
+
+  /// <summary>
+  /// Represents a AD Organizational Unit.
+  /// </summary>
+  public interface IOU : IADObject
+  {
+  }
+
+  /// <summary>
+  /// Represents a AD Print Queue.
+  /// </summary>
+  public interface IPrintQueue : IADObject
+  {
+  }
 }

@@ -32,7 +32,11 @@ namespace Com.JalteRix.Util.DirectoryServices
     /// <summary>
     /// Dummy placeholder if nothing else fits.
     /// </summary>
-    Dummy
+    Dummy,
+    // names the directory queries use
+    User = Person,
+    OrgUnit = OrganizationalUnit,
+    Contact = Person
   }
 
   [Flags]

@@ -37,20 +37,20 @@ namespace Com.JalteRix.Util.Windows
     }
 
     /// <summary>
-    /// Gives the credential item for an authentication type.
+    /// Gives the credential item of a name (e.g. the credential a query names), as its owner looks it up.
     /// </summary>
     public class CredBucketMulti : ICItem
     {
-        private readonly CItem _item;
+        private readonly Func<string, CItem> _lookup;
 
-        public CredBucketMulti(CItem item)
+        public CredBucketMulti(Func<string, CItem> lookup)
         {
-            _item = item;
+            _lookup = lookup;
         }
 
-        public CItem GetContainer(string authType)
+        public CItem GetContainer(string name)
         {
-            return (_item == null) ? null : _item.Copy();
+            return (_lookup == null || string.IsNullOrEmpty(name)) ? null : _lookup(name);
         }
     }
 }

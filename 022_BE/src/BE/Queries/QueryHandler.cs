@@ -9,10 +9,11 @@ using Com.JalteRix.Util.Windows;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.VSR.Base.Settings;
+using Com.JalteRix.VSR.BE.Backend.Execution;
 
 namespace Com.JalteRix.VSR.BE.Queries
 {
-  public class QueryHandler : ICacheRefresher, IChoiceFactory
+  public class QueryHandler : ICacheRefresher, IChoiceFactory, ParamChoices
   {
     readonly private int _QUERYMAXCOUNT_;
     readonly private ExecutorMux _Mux;

@@ -1740,7 +1740,7 @@ namespace Com.JalteRix.Util.DirectoryServices
         public Dictionary<string, ADObject> GetGroups()
         {
             Dictionary<string, ADObject> list = new Dictionary<string, ADObject>();
-            ADGroup AdEveryone = new ADGroup(SID_EVERYONE, ADCategory.Dummy, Guid.Empty);
+            ADGroup AdEveryone = new ADGroup(SID_EVERYONE, ADCategory.Dummy, Guid.Empty, null);
             list.Add(SID_EVERYONE, AdEveryone);
             try
             {

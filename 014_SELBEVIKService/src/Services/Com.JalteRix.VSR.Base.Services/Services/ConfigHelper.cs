@@ -408,7 +408,7 @@ namespace Com.JalteRix.VSR.Base.Services
             return isFlagSet(runFlags, RUNFLAGS_ISQUERYMASK);
         } // isQueryExec
 
-        public static int[] setQueryExec(int[] runFlags, bool value)
+        public static int[] setQueryExec(int[] runFlags, bool value = true)
         {
             return setFlag(runFlags, RUNFLAGS_ISQUERYMASK, value);
         } // setQueryExec
@@ -449,7 +449,7 @@ namespace Com.JalteRix.VSR.Base.Services
             return new int[] { 0, RUNFLAGS_SCHEDULEDMASK };
         } // InitFlagsScheduled
 
-        public static int[] InitFlagsInteractive(int[] runFlags, bool delegated, bool allowStaged)
+        public static int[] InitFlagsInteractive(int[] runFlags, bool delegated = false, bool allowStaged = false)
         {
             var altFlags = new int[] { getWaitTime(runFlags), 0 };
             var thisFlags = 0;

@@ -8,7 +8,7 @@ using System;
 using System.Linq;
 using System.Threading;
 
-using SCRScripting = Com.JalteRix.VSR.Base.PerfMonAndEvents.PerfMon.SCRScripting;
+using static Com.JalteRix.VSR.Base.PerfMonAndEvents.PerfMon;
 
 namespace Com.JalteRix.VSR.BE.Queries
 {
