@@ -198,7 +198,7 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe
         internal int CreateJobControlTable()
         {
             string sqlCommand = $"CREATE TABLE [{JobControlTable}] (\r\n" +
-                $"                [{IdColumn}] bigint IDENTITY(1,1) NOT NULL,\r\n" +
+                $"                [{IdColumn}] integer PRIMARY KEY AUTOINCREMENT NOT NULL,\r\n" +
                 $"                [{IsErrorColumn}] bit NOT NULL,\r\n" +
                 $"                [{StartUTCColumn}] datetime NOT NULL,\r\n" +
                 $"                [{InParamsColumn}] nvarchar(4000) NOT NULL,\r\n" +
@@ -232,9 +232,6 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe
                 $"                [{OutResultLinkColumn}] nvarchar(4000) NULL\r\n" +
                 $"                );";
 
-            this.Database.ExecuteSqlCommand(sqlCommand);
-
-            sqlCommand = $"ALTER TABLE [{JobControlTable}] ADD CONSTRAINT [PK_BaseEntities_JobControl] PRIMARY KEY ([{IdColumn}])";
             int res = this.Database.ExecuteSqlCommand(sqlCommand);
             Log.ASR.InfoFormat("DataBaseInit: Create Table [{0}]", JobControlTable);
             return res;
@@ -243,7 +240,7 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe
         internal int CreateAppConfigTable()
         {
             string sqlCommand = $"CREATE TABLE [{AppConfigTable}] (\r\n" +
-                                $"                [{IdColumn}] bigint IDENTITY (1,1) NOT NULL,\r\n" +
+                                $"                [{IdColumn}] integer PRIMARY KEY AUTOINCREMENT NOT NULL,\r\n" +
                                 $"                [{CfgTypeColumn}] nvarchar(100) NOT NULL,\r\n" +
                                 $"                [{CfgVal1Column}] nvarchar(100) NULL,\r\n" +
                                 $"                [{CfgVal2Column}] bigint NULL,\r\n" +
@@ -252,9 +249,6 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe
                                 $"                [{DspNameColumn}] nvarchar(100) NOT NULL,\r\n" +
                                 $"                [{CommentColumn}] nchar(100) NULL\r\n" +
                                 $"                )";
-            this.Database.ExecuteSqlCommand(sqlCommand);
-
-            sqlCommand = $"ALTER TABLE [{AppConfigTable}] ADD CONSTRAINT [PK_BaseEntities_AppConfig] PRIMARY KEY ([{IdColumn}])";
             int res = this.Database.ExecuteSqlCommand(sqlCommand);
 
             // Set DBVersion
@@ -277,7 +271,7 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe
 
         internal int RenameTable(string prevName, string newName)
         {
-            string sqlCommand = $"sp_rename '{prevName?.Replace("'", "''")}','{newName?.Replace("'", "''")}'";
+            string sqlCommand = $"ALTER TABLE [{prevName}] RENAME TO [{newName}]";
             int res = this.Database.ExecuteSqlCommand(sqlCommand);
             Log.ASR.InfoFormat("DataBaseInit: Rename Table [{0}] to [{1}]", prevName, newName);
             return res;

@@ -120,7 +120,7 @@ namespace Com.JalteRix.VSR.BE.DataMgr.SqlCe {
 
         private void InitDb(ActionReportEntities context, ref string sql) {
 
-            sql = "SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES"; // Supported in SqlServer & SqlServerCE
+            sql = "SELECT name FROM sqlite_master WHERE type = 'table'";
             var tableList = context.Database.SqlQuery<string>(sql);
             if (tableList != null) {
                 string tableName = typeof(BaseEntities_AppConfig).Name;
