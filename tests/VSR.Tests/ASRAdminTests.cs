@@ -14,11 +14,13 @@ namespace VSR.Tests
   // runs ASRAdmin as its users do: dotnet ASRAdmin.dll COMMAND ...
   public class ASRAdminTests
   {
+    static readonly DirectoryInfo Bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+
+    internal static string RepoRoot { get { return Bin.Parent.Parent.Parent.Parent.Parent.FullName; } }
+
     internal static string Program(string name)
     {
-      var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-      string repo = bin.Parent.Parent.Parent.Parent.Parent.FullName;
-      return Path.Combine(repo, "build", name, "bin", bin.Parent.Name, bin.Name, name + ".dll");
+      return Path.Combine(RepoRoot, "build", name, "bin", Bin.Parent.Name, Bin.Name, name + ".dll");
     }
 
     static int Run(out string output, params string[] args)

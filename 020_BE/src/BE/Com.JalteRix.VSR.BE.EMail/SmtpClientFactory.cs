@@ -17,7 +17,7 @@ using CancellationToken = System.Threading.CancellationToken;
 namespace Com.JalteRix.VSR.BE.EMail
 {
 //-----------------------------------------------------------------------------------
-  public class SmtpClientFactory
+  public class SmtpClientFactory : ISmtpKitFactory
     {
       private ServiceEventLogger _EventLogger;
       //
@@ -81,7 +81,7 @@ namespace Com.JalteRix.VSR.BE.EMail
           msg.From.Add(addrFrom);
           if (ccsender) { msg.Bcc.Add(addrFrom); }
           //---
-          MailboxAddress addrTo = new MailboxAddress(to);
+          MailboxAddress addrTo = MailboxAddress.Parse(to);
           msg.To.Add(addrTo);
           msg.Subject = "ScriptRunner Test Notification Email";
           //---
@@ -116,7 +116,7 @@ namespace Com.JalteRix.VSR.BE.EMail
         }
       }
       //---------------------------------------------------------------------------
-      private string _GetSender(EmailOutConnect eoc)
+      internal string _GetSender(EmailOutConnect eoc)
       {
         string from = "ScriptRunner@sender.example";
         if (eoc != null)
@@ -130,6 +130,12 @@ namespace Com.JalteRix.VSR.BE.EMail
           }
         return from;
       }
+      //---------------------------------------------------------------------------
+      // ISmtpKitFactory: clients for the connector and credential that the notifier configures
+      public EmailOutConnect Connector { get; set; }
+      public CredBucket Credential { get; set; }
+      public SmtpClient CreateSmtpClient() { return this.CreateClient(Connector, Credential, "Notification", CancellationToken.None); }
+      public void ShutdownSmtpClient(SmtpClient instance) { this.ShutdownSmtpClient(instance, true, CancellationToken.None); }
       //---------------------------------------------------------------------------
       public void ShutdownSmtpClient(SmtpClient instance, bool quit, CancellationToken cancelToken)
       {
