@@ -17,7 +17,7 @@ using Xunit;
 namespace VSR.Tests
 {
   // the e-mail connectors against the mail servers on loopback, set as the service sets them
-  [Collection("Mail")]
+  [Collection("Service")]
   public class EmailTests
   {
     readonly MailServers _mail;

@@ -16,20 +16,35 @@ using Xunit;
 
 namespace VSR.Tests
 {
-  // LicenseOperations is static: every test that sets it up stands in this one class
+  // a licence code of a test's own: its licence (if it is given one) and its data store, a dictionary; it admits every user
+  class TestLicCode : LicCode
+  {
+    internal readonly Dictionary<string, string> Data = new Dictionary<string, string>();
+    internal LicInfo License;
+    internal override LicInfo ReadLicense() { return License; }
+    internal override bool CheckUserLicense(LicenseModule mod, LicInfo currLic, string username, bool enable = false) { return true; }
+    internal override bool ExistUserLicense(LicenseModule mod, LicInfo currLic, string username) { return true; }
+    internal override bool SetData(string name, string value, bool visible = false) { Data[name] = value; return true; }
+    internal override string GetData(string name) { string v; return Data.TryGetValue(name, out v) ? v : null; }
+
+    static readonly FieldInfo Instance = typeof(LicenseOperations).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+
+    // hands LicenseOperations this code; with licensed, a valid full licence that has not expired
+    internal static TestLicCode Install(bool licensed)
+    {
+      var code = new TestLicCode();
+      if (licensed)
+        code.License = new LicFull { LicenseType = LicenseTypes.Standard, UserLimit = 10, UsersRemaining = 10, ExpiresOn = DateTime.Today.AddYears(1), RemainingDays = 365 };
+      LicenseOperations.Reset = false;
+      Instance.SetValue(null, code);
+      return code;
+    }
+  }
+
+  // LicenseOperations is static: every test that sets it up stands in the collection "Service"
+  [Collection("Service")]
   public class LicenseTests : IDisposable
   {
-    // a licence code of the test's own: its licence data store is a dictionary; it admits every user
-    class TestLicCode : LicCode
-    {
-      internal readonly Dictionary<string, string> Data = new Dictionary<string, string>();
-      internal override LicInfo ReadLicense() { return null; }
-      internal override bool CheckUserLicense(LicenseModule mod, LicInfo currLic, string username, bool enable = false) { return true; }
-      internal override bool ExistUserLicense(LicenseModule mod, LicInfo currLic, string username) { return true; }
-      internal override bool SetData(string name, string value, bool visible = false) { Data[name] = value; return true; }
-      internal override string GetData(string name) { string v; return Data.TryGetValue(name, out v) ? v : null; }
-    }
-
     static readonly FieldInfo Instance = typeof(LicenseOperations).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
 
     public void Dispose()

@@ -107,6 +107,7 @@ namespace VSR.Tests
     }
   }
 
-  [CollectionDefinition("Mail")]
-  public class MailCollection : ICollectionFixture<MailServers> { }
+  // the tests of the licence, the e-mail connectors and the service share the mail servers and LicenseOperations' static state
+  [CollectionDefinition("Service")]
+  public class ServiceCollection : ICollectionFixture<MailServers> { }
 }

@@ -24,7 +24,7 @@ namespace VSR.Tests
       Directory.CreateDirectory(Path.Combine(key, "general"));
       var env = new AppEnv(new INIRegistry(INIRegistry.RegistryHive.LocalMachine, @"Software\vsr-" + name, false));
       env.SetOrClearRegString(AppStrings.INI.General.ProgramData, Path.Combine(WindowsRoot, "data-" + name));
-      return env;
+      return new AppEnv(env.INI);   // as a program that starts on these settings
     }
 
     [DllImport("libc")]

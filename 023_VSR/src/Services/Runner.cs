@@ -36,7 +36,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         }
 
         public JobControl RunScheduledJob(ActionContext action) {
-            var pp = new ActionParams(new RequestInfo(AppStrings.SCHEDULER_OWNER) { Source = ExecutionSource.Scheduler },  action);
+            var pp = new ActionParams(new RequestInfo(AppStrings.SCHEDULER_OWNER, true) { Source = ExecutionSource.Scheduler },  action, false, null, new string[0], new long[0]);
             try {
                 string[] opts = RunOptionsHelper.Create(action.ParameterSetSelection, AppStrings.ReasonActionSched); // run scheduled
                 return RunJob(pp, opts, RunFlagsHelper.InitFlagsScheduled());
@@ -67,7 +67,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             var scriptName = script.DisplayName;
 
             var lic = _Sys.GetCurrentLicense();
-            if (null == lic || lic.LicenseType == LicenseTypes.None || lic.Expired)
+            if (null == lic || lic.LicenseType == LicenseTypes.None || lic.LicenseType == LicenseTypes.Invalid || lic.Expired)
                 throw new Exception(AppStrings.NotLicensed);
 
             action.LastStartUTC = DateTime.UtcNow;
@@ -137,7 +137,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             var script = action.GetRT_MyScript() as ScriptRef;
             var scriptParams = _GetParams(action, script);
 
-            RequestInfo reqInfo = new RequestInfo(owner) { Source = ExecutionSource.Scheduler }; // from Action's owner
+            RequestInfo reqInfo = new RequestInfo(owner, true) { Source = ExecutionSource.Scheduler }; // from Action's owner
 
             string[] options = { action.ParameterSetSelection, "RegTest" };
             int[] runflags = RunFlagsHelper.InitFlagsScheduled();

@@ -4,6 +4,7 @@ using System.Text;
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.Util.Windows;
+using Com.JalteRix.Util.Windows.CredStore;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.VSR.Base.Settings;
@@ -21,6 +22,7 @@ namespace Com.JalteRix.VSR.BE.EMail
       private readonly SmtpClientFactory _Factory;
       private readonly ServiceEventLogger _EventLogger;
       private SmtpKitHandler _Handler;
+      private CItem _Item;
       private int _ErrorSkip;
       private int _Skipping;
       //---------------------------------------------------------------------------
@@ -35,7 +37,7 @@ namespace Com.JalteRix.VSR.BE.EMail
       public void ResetConfiguration(EmailOutConnect eoc = null, CItem item = null)
       {
         if (eoc != null) { _Factory.Connector = eoc; }
-        if (item != null) { _Factory.Credential = new CredBucket(item); }
+        if (item != null) { _Item = item; _Factory.Credential = null; }
         var old = _Handler;
         _Handler = new SmtpKitHandler(_Factory);
         if (old != null) { old.TryClose(); }
@@ -53,6 +55,11 @@ namespace Com.JalteRix.VSR.BE.EMail
         var eoc = _Factory.Connector;
         if (eoc == null || !eoc.Active)
           { Log.ASR.Warn($"[SMTP] Notification connector off: '{subject}' not sent."); return false; }
+        if (_Item != null && (_Factory.Credential == null || _Factory.Credential.UserName != eoc.CredUser))
+          {//the connector's account, with the password stored for it
+            _Factory.Credential = new CredBucket(new CItemImpl(_Item.TargetName, eoc.CredUser, _Item.Password));
+            this.ResetConfiguration();
+          }
         var msg = new MimeMessage();
         msg.From.Add(new MailboxAddress(Encoding.UTF8, "ScriptRunner", _Factory._GetSender(eoc)));
         foreach (var addr in to.Where(a => !string.IsNullOrWhiteSpace(a)))
