@@ -34,7 +34,7 @@ namespace VSR.Tests
     {
       var code = new TestLicCode();
       if (licensed)
-        code.License = new LicFull { LicenseType = LicenseTypes.Standard, UserLimit = 10, UsersRemaining = 10, ExpiresOn = DateTime.Today.AddYears(1), RemainingDays = 365 };
+        code.License = new LicFull { LicenseType = LicenseTypes.Standard, UserLimit = 10, UsersRemaining = 10, EndUserLimit = 5, WebsLimit = 1, EmailInLimit = 1, ExpiresOn = DateTime.Today.AddYears(1), RemainingDays = 365 };
       LicenseOperations.Reset = false;
       Instance.SetValue(null, code);
       return code;

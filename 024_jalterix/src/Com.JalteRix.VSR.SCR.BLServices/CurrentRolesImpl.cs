@@ -287,7 +287,7 @@ namespace Com.JalteRix.VSR.Base.Services
                 bool tmp = false;
                 if (dProp.ClrType == typeof(bool))
                 {
-                    dProp.GetData(other, ref tmp);
+                    dProp.GetData(other, out tmp);
                 }
                 if (tmp)
                 {

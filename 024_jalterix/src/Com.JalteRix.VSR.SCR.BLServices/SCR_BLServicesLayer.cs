@@ -428,7 +428,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices
         private bool _IsStartActionLicensed()
         {
             var lic = _sys.GetCurrentLicense();
-            if (lic == null || lic.LicenseType == LicenseTypes.Metered) return false;
+            if (lic == null || lic.LicenseType == LicenseTypes.Metered || lic.LicenseType == LicenseTypes.Invalid) return false;
             if (lic.Expired) return false;
             return true;
         }

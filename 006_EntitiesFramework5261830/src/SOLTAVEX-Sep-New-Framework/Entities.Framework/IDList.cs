@@ -152,7 +152,7 @@ namespace Com.JalteRix.Util.Entities.Framework
             return ctx.GetEntities(schema, ids, validOnly);
         }
 
-        public static string DisplayList(IEnumerable<BaseEntity> entities, string NullString = null)
+        public static string DisplayList(this IEnumerable<BaseEntity> entities, string NullString = null)
         {
             return DisplayList(", ", entities, NullString);
         }

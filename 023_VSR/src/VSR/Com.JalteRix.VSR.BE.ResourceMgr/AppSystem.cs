@@ -104,6 +104,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         public StageMgr StageMgr { get; private set; }
         public ActionReportMgr ReportMgr { get; private set; }
         public ActionScheduler Scheduler { get; private set; }
+        public IEmailNotifier Notifier { get { return _Notifier; } }
         public string BEUserName { get { return WinHelper.GetCurrentIdentityName(); } }
 
         public LicInfo GetCurrentLicense() { return _License; }

@@ -113,7 +113,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return sparse.Values;
         }
 
-        public enum EntitySorter { keep, byID, byName };
+        public enum EntitySorter { keep, byID, byName, WinTreeView = byName };
 
         public static IEnumerable<EntityType> GetSorted<EntityType>(IEnumerable<EntityType> entities, EntitySorter sorter) where EntityType : BaseEntity
         {
@@ -450,7 +450,7 @@ namespace Com.JalteRix.VSR.Base.ModelData
             return children.All(child => PublicOrHasParentOwner(child, parent));
         }
 
-        public static string DbgGetParentOwnerError(IEnumerable<BaseOwnedEntity> children, BaseOwnedEntity parent)
+        public static string DbgGetParentOwnerError(this IEnumerable<BaseOwnedEntity> children, BaseOwnedEntity parent)
         {
             var wrong = children.Where(e => !PublicOrHasParentOwner(e, parent));
             var firstWrong = wrong.FirstOrDefault();

@@ -103,7 +103,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices
             }
          }
          IDLIST_TagIDs = ModelHelper.ValidateTagIDs(IDLIST_TagIDs, GetCtx());
-         if (!IDList.AreEqual(script.IDLIST_Tags, IDLIST_TagIDs, checkDuplicates: false))
+         if (!IDList.AreEqual(script.IDLIST_Tags, IDLIST_TagIDs, normalize: true))
          {
             Log.ASR.InfoFormat("Going to update {0}: Tags {1} -> {2} (ScriptProxy!)...", script, script.IDLIST_Tags, IDLIST_TagIDs);
             ModelHelper.StoreTagIDs(script, IDLIST_TagIDs);

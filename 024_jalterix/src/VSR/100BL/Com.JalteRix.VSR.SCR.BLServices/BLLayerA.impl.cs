@@ -24,7 +24,6 @@ namespace Com.JalteRix.VSR.SCR.BLServices
 {
     public partial class BLLayer
     {
-        private AppSystem _sys; // Eintrag im Context Dict
 
         #region Actions & Query Params
 
