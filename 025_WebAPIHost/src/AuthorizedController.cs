@@ -4,10 +4,9 @@ using System.Net;
 using System.Linq.Expressions;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using System.Web.OData;
-using System.Web.OData.Results;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Results;
 
-using UrnsVsr = Com.JalteRix.VSR.Base.Settings.AppStrings.Urns.Vsr;
 
 using Com.JalteRix.Util.Entities.Code;
 using Com.JalteRix.Util.Entities.Framework;
@@ -286,7 +285,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 
         protected static Boolean HasValueChanged(Delta<EntityType> Patch, SchemaDataProperty prop) {
             Log.OData.DbgAssertFormat(prop.HasTag(DYNTAGS.COMPUTED),
-                                "Property is not COMPUTED: '{0}.{1}'.", Patch.EntityType.Name, prop.Name);
+                                "Property is not COMPUTED: '{0}.{1}'.", Patch.StructuredType.Name, prop.Name);
 
             return _HasValueChangedInternal(Patch, prop);
         }

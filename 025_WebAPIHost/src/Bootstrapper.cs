@@ -1,6 +1,6 @@
 using System.Web.Http;
 using Com.JalteRix.Util.Entities.Framework;
-using Microsoft.Practices.Unity;
+using Unity;
 using Unity.WebApi;
 
 namespace Com.JalteRix.VSR.SCR.WebApiHost {

@@ -3,7 +3,7 @@
  *  - the Credential Manager (CredReadW, CredWriteW, CredDeleteW, CredEnumerateW, CredFree): each generic credential is a
  *    file under <VSR_WINDOWS_ROOT>/credman, named by the hex of its lower-cased target name;
  *  - LogonUserW: accepts the user/password pairs listed in <VSR_WINDOWS_ROOT>/users, one "DOMAIN\user:password" or
- *    "user:password" a line (a plain stand-in of Windows sign-in).
+ *    "user:password" a line, which may go on with ":SID:groupSID,..." (a plain stand-in of Windows sign-in).
  * Strings are UTF-16 (LPCWSTR) as on Windows; errors are returned through errno, which .NET reads as the last error.
  * Built by the build as Advapi32.dll.so and advapi32.dll.so next to each program.
  */
@@ -267,6 +267,7 @@ int LogonUserW(const WCHAR *user, const WCHAR *domain, const WCHAR *password, ui
         while (len && (line[len - 1] == '\n' || line[len - 1] == '\r')) line[--len] = 0;
         if (!sep) continue;
         *sep = 0;
+        if (strchr(sep + 1, ':')) *strchr(sep + 1, ':') = 0; /* SID and groups follow the password */
         if ((strcasecmp(line, u) == 0 && !*dom) || strcasecmp(line, full) == 0 || (strcasecmp(line, u) == 0 && strcmp(dom, ".") == 0))
         {
             if (strcmp(sep + 1, pwd) == 0)

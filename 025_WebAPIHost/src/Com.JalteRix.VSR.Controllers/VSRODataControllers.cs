@@ -6,8 +6,8 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
-using System.Web.OData;
-using System.Web.OData.Builder;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Builder;
 
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.WebApiSupport;

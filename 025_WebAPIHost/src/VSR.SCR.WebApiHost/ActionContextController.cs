@@ -7,10 +7,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using System.Web.OData;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 
-using Microsoft.OData.Core;
+using Microsoft.OData;
 using Microsoft.Owin.Security;
 
 using Com.JalteRix.Util.Entities.WebApiSupport;
@@ -98,7 +98,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 
         #region Property overrides
         public override Com.JalteRix.Util.Entities.Framework.EntitySchema TypeSchema {
-            get { return ActionContext.Schema; }
+            get { return Base.ModelData.ActionContext.Schema; }
         }
         #endregion
 

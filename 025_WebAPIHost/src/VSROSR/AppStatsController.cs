@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Query;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.WebApiSupport;
 using Com.JalteRix.Util.Logging;

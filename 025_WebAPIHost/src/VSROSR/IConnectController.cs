@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.WebApiSupport;
 using Com.JalteRix.Util.Util;

@@ -11,8 +11,8 @@ using System.Threading.Tasks;
 using System.Web.Cors;
 using System.Web.Http;
 using System.Web.Http.Dispatcher;
-using System.Web.OData.Builder;
-using System.Web.OData.Extensions;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.WebApiSupport;
@@ -24,7 +24,7 @@ using Microsoft.Owin.Hosting;
 using Microsoft.Owin.Security.ActiveDirectory;
 using Owin;
 using System.Security.Principal;
-using System.IdentityModel.Tokens;
+using Microsoft.IdentityModel.Tokens;
 using Com.JalteRix.VSR.Base.Settings;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.VSR.Base.PerfMonAndEvents;
@@ -384,9 +384,9 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 			ODataConventionModelBuilder modelBuilder;
 
 			if (config == null)
-				modelBuilder = new System.Web.OData.Builder.ODataConventionModelBuilder();
+				modelBuilder = new Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder();
 			else
-				modelBuilder = new System.Web.OData.Builder.ODataConventionModelBuilder(config);
+				modelBuilder = new Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder(config);
 
 			Supporter.RegisterModel(modelBuilder);
 			ODataHelper.RegisterODataActions(modelBuilder, modelSchemaRegistry);
@@ -426,14 +426,14 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 			if (debugmode) config.Services.Replace(typeof(System.Web.Http.Tracing.ITraceWriter), new TraceWriter());
 
 			IEdmModel edm1 = _getEdmModel(eHandler.GetCtx());
-			config.MapODataServiceRoute(route, route, edm1);
+			config.MapODataServiceRoute(route, route, b => b.AddService(Microsoft.OData.ServiceLifetime.Singleton, typeof(IEdmModel), sp => edm1)
+				.AddService(Microsoft.OData.ServiceLifetime.Singleton, typeof(IEnumerable<Microsoft.AspNet.OData.Routing.Conventions.IODataRoutingConvention>), sp => Microsoft.AspNet.OData.Routing.Conventions.ODataRoutingConventions.CreateDefaultWithAttributeRouting(route, config))
+				.AddService(Microsoft.OData.ServiceLifetime.Singleton, typeof(Microsoft.OData.UriParser.ODataUriResolver), sp => new Microsoft.OData.UriParser.UnqualifiedODataUriResolver()));
 
 			// Setup a custom services container to hold service overrides and custom implementations
 			Bootstrapper.Initialise(config, eHandler);
 
 			config.Services.Replace(typeof(IAssembliesResolver), new MyAssembliesResolver());
-
-			config.EnableUnqualifiedNameCall(true);
 
 			config.EnsureInitialized();
 		}
@@ -497,12 +497,12 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 				};
 
 				string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-				foreach (string filename in new string[] { "System.Web.OData.dll" })
+				foreach (string filename in new string[] { "Microsoft.AspNet.OData.dll" })
 				{
 					string fullpath = Path.Combine(baseDir, filename);
 
 					if (File.Exists(fullpath))
-						list.Add(Assembly.LoadFile(fullpath));
+						list.Add(typeof(Microsoft.AspNet.OData.ODataController).Assembly);
 					else
 					{
 						Log.ASR.ErrorFormat("Could not load '{0}'.", fullpath);

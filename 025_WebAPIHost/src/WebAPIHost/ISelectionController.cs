@@ -5,8 +5,8 @@ using Com.JalteRix.VSR.Base.Services;
 using System.Reflection;
 using Com.JalteRix.Util.Entities.WebApiSupport;
 using Com.JalteRix.VSR.Base.Settings;
-using System.Web.OData.Builder;
-using System.Web.OData;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData;
 using System.Web.Http;
 using System.Linq;
 
@@ -131,7 +131,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
             Log.OData.DebugFormat("[{0}] CreateSelection({1}) request: DisplayName='{2}'", IdentityName(), type, displayName);
             ISelection entity; 
             using (LockerFactory.GetLocker(
-                TypeSchema, MethodBase.GetCurrentMethod().Name, (int)LockerTypeAccess.Write, LoggingScopes.Actions))
+                TypeSchema, MethodBase.GetCurrentMethod().Name))
             {
                 entity = ODataHelper.GetISelectionMgr(_Context).CreateSelection(
                     RequestInfo, type, displayName, ownerId, comment, tagNames);
@@ -172,7 +172,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 
             // Perform action.
             using (LockerFactory.GetLocker(
-                TypeSchema, MethodBase.GetCurrentMethod().Name, (int)LockerTypeAccess.Write, LoggingScopes.Actions))
+                TypeSchema, MethodBase.GetCurrentMethod().Name))
             {
                 ODataHelper.GetISystem(_Context).ChangeOwner(RequestInfo, entity, newOwner);
             }

@@ -1,6 +1,6 @@
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.Util.Entities.Framework;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using System.Linq;
 using Com.JalteRix.VSR.Base.Services;
 using System.Web.Http;

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using Com.JalteRix.Util.Logging;
+using Com.JalteRix.VSR.Base.Settings;
 
 namespace Com.JalteRix.Util.Entities.WebApiSupport
 {
@@ -15,6 +16,12 @@ namespace Com.JalteRix.Util.Entities.WebApiSupport
         public static void ThrowWebAPIError(string message)
         {
             ThrowHttpError(WebApiHelper.MakeMessage(HttpStatusCode.BadRequest, message), message);
+        }
+
+        /// <summary>The status given: the request can't be served (the message says why).</summary>
+        public static void ThrowWebAPIError(HttpStatusCode status, string message)
+        {
+            ThrowHttpError(WebApiHelper.MakeMessage(status, message), message);
         }
 
         /// <summary>403: the caller may not do this; logMessage is logged, message (or logMessage) answered.</summary>
@@ -33,6 +40,18 @@ namespace Com.JalteRix.Util.Entities.WebApiSupport
         {
             Log.OData.WarnFormat("{0} {1}: {2}", (int)response.StatusCode, response.StatusCode, logMessage);
             throw new HttpResponseException(response);
+        }
+
+        public static void ThrowHttpError(string message, HttpStatusCode status, string logMessage)
+        {
+            ThrowHttpError(WebApiHelper.MakeMessage(status, message), logMessage);
+        }
+
+        /// <summary>The OData log writes the request lines of its Debug level in debug mode only.</summary>
+        public static void OptimizeODataLogging()
+        {
+            if (!AppEnv.DebugMode && Log.OData.IsDebugEnabled)
+                Log.OData.SetLogLevel(Log.Level.Info);
         }
     }
 }

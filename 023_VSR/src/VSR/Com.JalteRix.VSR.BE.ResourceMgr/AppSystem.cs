@@ -63,6 +63,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             _Access = new CItemImpl("", "", _GetAccessKey());
 
             SystemTagHelper = new TagHelper(ctx);
+            Directory.CreateDirectory(env.GetScriptMgrFolder());   // a new installation's library is empty
             _ScriptMgr = new ScriptMgr(env.GetScriptMgrFolder(), SystemTagHelper, eventLogger, true);
             StageMgr = new StageMgr(env);
             ReportMgr = new ActionReportMgr(eventLogger, env.GetLocalDataFolder());
@@ -156,6 +157,15 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             if (isNew) { local.DisplayName = WellKnownStrings.TargetLocalRunAs; local.ComputerName = "."; }
             var loopback = ctx.__GrantEntity<Target>(WellKnownIDs.ID_TARGETITEM_LOCALHOST, out isNew);
             if (isNew) { loopback.DisplayName = WellKnownStrings.TargetLocalLoopback; loopback.ComputerName = "localhost"; }
+            var admins = ctx.__GrantEntity<RoleAssignment>(WellKnownIDs.ID_ROLEASSIGN_ADMIN, out isNew);
+            if (isNew) {
+                // the built-in admin account: the local Administrators group (ASRAdmin ADMINS sets another SID)
+                admins.DisplayName = AppStrings.RBAC.ROLE_ADMIN_DISPLAYNAME;
+                admins.Role_ID = WellKnownIDs.ID_ROLE_ADMIN;
+                admins.ClaimType = AppStrings.RBAC.CLAIMTYPE_WINGROUP;
+                admins.ClaimValue = AppStrings.RBAC.CLAIMVALUE_WINADMINS;
+                admins.Scope = ClaimScope.Computer;
+            }
             ConfigHelper.FilterConfig(ctx);
             handler.SaveChanges(false);
             return handler;

@@ -6,14 +6,14 @@ using System.Web.Http.Controllers;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.Util.Entities.WebApiSupport;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.Util.Logging;
 using System.Net;
-using System.Web.OData.Builder;
-using Odata = System.Web.OData;
-using System.Web.OData.Routing;
-using System.Web.OData.Extensions;
+using Microsoft.AspNet.OData.Builder;
+using Odata = Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
+using Microsoft.AspNet.OData.Extensions;
 
 namespace Com.JalteRix.VSR.SCR.WebApiHost {
 

@@ -6,13 +6,13 @@ using System.Web.Http.Controllers;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.Util.Entities.WebApiSupport;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using Com.JalteRix.Util.Util;
 using Com.JalteRix.Util.Logging;
 using System.Net;
 using Com.JalteRix.VSR.Base.Services;
-using System.Web.OData.Builder;
-using System.Web.OData.Extensions;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
 using System.Reflection;
 
 namespace Com.JalteRix.VSR.SCR.WebApiHost {
@@ -108,7 +108,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 
 			UserCredentials Creds; // out of lock
 			//-----------------------------------------------------------------
-			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name, true)) {
+			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name)) {
 				String NewCredsTags = ODataHelper.GenerateTagIDs(_Context, Tags);
 				Creds = ODataHelper.GetIUserCredsMgr(_Context).Create(GetRequestInfo(),
 					DisplayName, OwnerID,
@@ -142,7 +142,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 			ODataHelper.RequireFullAdmin(RequestInfo);
 			UserCredentials Creds = GetEntityOrThrow(key);
 			Int64 parameterNewOwner = (Int64)parameters["NewOwner"];
-			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name, true)) {
+			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name)) {
 				ODataHelper.GetISystem(_Context).ChangeOwner(RequestInfo, Creds, parameterNewOwner);
 			}
 			return Ok(ODataHelper.AsQueryable(Creds));

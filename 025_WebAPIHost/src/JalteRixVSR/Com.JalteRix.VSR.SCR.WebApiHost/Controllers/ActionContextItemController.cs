@@ -10,12 +10,13 @@ using System.Linq;
 using System.Net;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using System.Web.OData;
-using System.Web.OData.Builder;
-using System.Web.OData.Extensions;
-using System.Web.OData.Query;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
+using Microsoft.AspNet.OData.Routing;
 using System.Reflection;
+using ParameterInfo = Com.JalteRix.VSR.Base.ModelData.ParameterInfo;
 
 namespace Com.JalteRix.VSR.SCR.WebApiHost
 {
@@ -231,7 +232,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
             List<ActionContextItem> myActions;
             using (LockerFactory.GetLocker(TypeSchema, MethodInfo.GetCurrentMethod().Name))
             {
-                List<ActionContextItem> actions = IDList.ToEntities<ActionContextItem>(IDLIST_ActionIDs, _Context.GetCtx(), makeStubs: true, ignoreMissingEntries: true).ToList();
+                List<ActionContextItem> actions = IDList.ToEntities<ActionContextItem>(IDLIST_ActionIDs, _Context.GetCtx(), validOnly: true, normalize: true).ToList();
                 myActions = FilterReadForOwner<ActionContextItem>(actions).ToList();
             }
             return Ok(myActions);

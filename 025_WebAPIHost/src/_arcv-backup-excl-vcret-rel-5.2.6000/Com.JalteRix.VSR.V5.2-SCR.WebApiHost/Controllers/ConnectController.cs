@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Entities.WebApiSupport;
 using Com.JalteRix.Util.Logging;
+using Com.JalteRix.Util.Util;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.VSR.Base.Settings;
@@ -35,7 +36,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 		}
 
 		////
-		internal static int RegisterActions(System.Web.OData.Builder.ODataConventionModelBuilder modelBuilder) {
+		internal static int RegisterActions(Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder modelBuilder) {
 			var numBAct = 0;
 			var EmailConnectorSendConfiguration = modelBuilder.EntityType<IConnectSettings>().Collection.Action("EmailConnectorSend");
 			EmailConnectorSendConfiguration.Parameter<string>("To");
@@ -51,7 +52,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 		// EmailConnectSend
 		//
 		[HttpPost]
-		public IHttpActionResult EmailConnectSend(ODataActionParameters parameters) {
+		public IHttpActionResult EmailConnectorSend(ODataActionParameters parameters) {
 			var To = (string) parameters["To"];
 			var Subject = (string) parameters["Subject"];
 			var BodyTEXT = (string) parameters["BodyTEXT"];
@@ -307,7 +308,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 		}
 
 		////
-		internal static int RegisterActions(System.Web.OData.Builder.ODataConventionModelBuilder modelBuilder) {
+		internal static int RegisterActions(Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder modelBuilder) {
 			var numBAct = 0;
 			var CreateWebSvcConnectConfiguration = modelBuilder.EntityType<IConnectInstance>().Collection.Action("CreateWebSvcConnect");
 			CreateWebSvcConnectConfiguration.Parameter<string>("DisplayName");

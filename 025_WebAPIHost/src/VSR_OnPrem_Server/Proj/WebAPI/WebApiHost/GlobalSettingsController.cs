@@ -2,20 +2,20 @@ using System;
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Util;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.Util.Entities.WebApiSupport;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData.Routing;
 using System.Net.Http;
-using System.Web.OData.Extensions;
+using Microsoft.AspNet.OData.Extensions;
 using System.Linq;
 using System.Reflection;
 using System.Web.Http;
 using System.Linq.Expressions;
 using System.Diagnostics.CodeAnalysis;
 using System.Net;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData.Query;
 using Com.JalteRix.VSR.Base.Settings;
 
 namespace Com.JalteRix.VSR.SCR.WebApiHost
@@ -57,7 +57,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
         }
 
         [HttpPatch]
-        public override IHttpActionResult Patch(long key, global::System.Web.OData.Delta<GlobalSettings> patch)
+        public override IHttpActionResult Patch(long key, global::Microsoft.AspNet.OData.Delta<GlobalSettings> patch)
         {
             var rt = new ASRuntime();
 
@@ -90,7 +90,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
             return base.Updated(entity);
         }
 
-        internal static new int RegisterActions(System.Web.OData.Builder.ODataConventionModelBuilder modelBuilder)
+        internal static new int RegisterActions(Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder modelBuilder)
         {
             int registered = 0; // Count the number of Actions registered.
 

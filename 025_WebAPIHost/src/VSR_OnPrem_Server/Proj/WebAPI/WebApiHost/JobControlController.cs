@@ -2,14 +2,14 @@ using System;
 using Com.JalteRix.Util.Logging;
 using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.Util.Util;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using Com.JalteRix.Util.Entities.WebApiSupport;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData.Routing;
 using System.Net.Http;
 using System.Collections.Generic;
-using System.Web.OData.Extensions;
+using Microsoft.AspNet.OData.Extensions;
 using System.Linq;
 using System.Web.Http;
 using System.Linq.Expressions;
@@ -33,7 +33,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
         /// <summary>
         /// Registers the OData actions on this entity.
         /// </summary>
-        internal static new int RegisterActions(System.Web.OData.Builder.ODataConventionModelBuilder modelBuilder)
+        internal static new int RegisterActions(Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder modelBuilder)
         {
             int registered = 0; // Count the number of Actions registered.
 

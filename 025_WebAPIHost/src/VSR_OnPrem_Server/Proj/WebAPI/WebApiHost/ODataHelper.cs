@@ -23,7 +23,7 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
         /// <summary>
         /// Register the OData actions on all entities.
         /// </summary>
-        public static int RegisterODataActions(System.Web.OData.Builder.ODataConventionModelBuilder modelBuilder,
+        public static int RegisterODataActions(Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder modelBuilder,
             ISchemaRegistry modelSchemaRegistry)
         {
             ModelSchemaRegistry = modelSchemaRegistry;

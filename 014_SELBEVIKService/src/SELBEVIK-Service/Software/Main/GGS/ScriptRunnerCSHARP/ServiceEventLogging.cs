@@ -66,8 +66,8 @@ namespace Com.JalteRix.VSR.Base.Services
             {
                 product,
                 productversion,
-                machinename,
-                urlmsg
+                urlmsg,
+                machinename
             });
         }
 
