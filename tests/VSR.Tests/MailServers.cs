@@ -19,8 +19,12 @@ namespace VSR.Tests
     public readonly string Folder = Path.Combine(TestEnv.WindowsRoot, "mail");
     public readonly int ImapPort = FreePort(), SubmissionPort = FreePort(), SmtpPort = FreePort(), LmtpPort = FreePort();
 
+    // the servers of this test run, for fixtures that configure connectors before they start
+    internal static MailServers Started { get; private set; }
+
     public MailServers()
     {
+      Started = this;
       Directory.CreateDirectory(Folder);
       File.WriteAllLines(Path.Combine(Folder, "users"), new[] { "actions", "alice", "bob", "carol", "sender" }.Select(u => $"{u}@{Domain}:{{PLAIN}}{u}-pw"));
       Script("start", ImapPort.ToString(), SubmissionPort.ToString(), SmtpPort.ToString(), LmtpPort.ToString());
@@ -50,7 +54,7 @@ namespace VSR.Tests
       using (var p = Process.Start("doveadm", $"-c {Folder}/dovecot.conf kick {Address(user)}")) p.WaitForExit();
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
       var l = new TcpListener(IPAddress.Loopback, 0);
       l.Start();

@@ -107,7 +107,7 @@ namespace VSR.Tests
     {
       Assert.Equal(Environment.UserName == "root", WinHelper.IsElevated());
 
-      File.WriteAllText(Path.Combine(TestEnv.WindowsRoot, "users"), "WORK\\runner:pa55\n");
+      File.AppendAllText(Path.Combine(TestEnv.WindowsRoot, "users"), "WORK\\runner:pa55\n");
       using (new Impersonator("runner", "WORK", "pa55".StringToSecureString(), Impersonator.LogonType.NetworkCleartext)) { }
       var ex = Assert.Throws<System.ComponentModel.Win32Exception>(() => new Impersonator("runner", "WORK", "wrong".StringToSecureString()));
       Assert.Equal(1326, ex.NativeErrorCode);

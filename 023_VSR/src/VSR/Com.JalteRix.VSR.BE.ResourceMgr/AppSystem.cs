@@ -157,6 +157,8 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             if (isNew) { local.DisplayName = WellKnownStrings.TargetLocalRunAs; local.ComputerName = "."; }
             var loopback = ctx.__GrantEntity<Target>(WellKnownIDs.ID_TARGETITEM_LOCALHOST, out isNew);
             if (isNew) { loopback.DisplayName = WellKnownStrings.TargetLocalLoopback; loopback.ComputerName = "localhost"; }
+            ctx.__GrantEntity<GlobalSettings>(1, out isNew);
+            ctx.__GrantEntity<AppStats>(1, out isNew).RT_ProductVersion = version.ToString();   // the singletons that the REST API serves
             var admins = ctx.__GrantEntity<RoleAssignment>(WellKnownIDs.ID_ROLEASSIGN_ADMIN, out isNew);
             if (isNew) {
                 // the built-in admin account: the local Administrators group (ASRAdmin ADMINS sets another SID)
@@ -271,7 +273,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         /// </summary>
         public IEnumerable<JobControl> RunJob(ref JobControl job, RunParams parms) {
             var script = parms.ActionDummy.GetZombieScript(SystemEntityContext);
-            if (!parms.Targets.Any())   // an action without targets runs on the local machine
+            if (parms.Targets == null || !parms.Targets.Any())   // an action without targets runs on the local machine
                 parms.Targets = new[] { WellKnownIDs.GetLocalExecutionTarget(SystemEntityContext) };
             List<ScriptJob> jobs;
             if (script is ScriptRef && script.Type == ScriptType.VBScript)

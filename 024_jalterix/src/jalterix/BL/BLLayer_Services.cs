@@ -63,6 +63,8 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
                     _ThrowTeamDeniedReference("target", ModelHelper.DbgGetParentOwnerError(targets, me));
                 parms.TargetsOvr = targets;
             }
+            else if (parms.Action.IsZombie())   // a run configuration (copy of the action) runs on the action's targets
+                parms.TargetsOvr = ac.GetMyTargets().ToList();
             return _StartAction(ac, parms, Options, runFlags, true);
         }
 
@@ -82,6 +84,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
                 job = _sys.RunnerService.RunJob(parms, options, runFlags);
             }
             catch (Exception ex) {
+                Log.ASR.Warn(ex, string.Format("Starting {0} failed.", ac.ToStringD()));
                 _rejectRequest(ac, ex.Message, parms.ReqInfo.Source);
             }
             return new[] { job };
