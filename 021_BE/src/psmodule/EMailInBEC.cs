@@ -208,7 +208,7 @@ public class SetASREMailInboundConnector : Cmdlet
         if (this._cfgMgr!=null)
             this._cfgMgr.SaveConfig();
 
-        ASRModule.EndProcessWithRestart(this, this.Restart, saveServiceSettings:true);
+        ASRModule.EndProcessWithRestart(this, this.Restart, changed:true);
     }
 
 }

@@ -1,4 +1,3 @@
-using Com.JalteRix.Util.AppEnv;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Services;
 using System;

@@ -370,7 +370,7 @@ namespace Com.JalteRix.VSR.BE.PsModule
 					}
 						
 					// Enable
-					if (LicenseOperations.CheckUserLicense(mod, lic, puser, reEnable: true))
+					if (LicenseOperations.CheckUserLicense(mod, lic, puser, enableDeactivated: true))
 					{
 						WriteObject(puser);
 					}
