@@ -67,7 +67,7 @@ namespace VSR.Tests
       return action;
     }
 
-    static JobControl Run(AppSystem sys, ActionContext action, params string[] namesAndValues)
+    internal static JobControl Run(AppSystem sys, ActionContext action, params string[] namesAndValues)
     {
       var names = namesAndValues.Where((v, i) => i % 2 == 0).ToArray();
       var values = namesAndValues.Where((v, i) => i % 2 == 1).ToArray();
@@ -75,7 +75,7 @@ namespace VSR.Tests
       return sys.RunnerService.RunJob(para, RunOptionsHelper.Create("", "test"));
     }
 
-    static JobControl Done(AppSystem sys, JobControl job, int seconds = 60)
+    internal static JobControl Done(AppSystem sys, JobControl job, int seconds = 60)
     {
       Assert.True(SpinWait.SpinUntil(() => !job.Running && job.RT_DBID != 0, seconds * 1000), "job did not finish");
       return sys.RunnerService.ToDetailed(job);

@@ -45,6 +45,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         private readonly ScriptLibChecker _LibChecker;
         private readonly SqlClientActionReportMgr _Export;
         private readonly EmailNotifier _Notifier;
+        private readonly TokenMgr _Tokens;
         private readonly CItem _Access;
         private readonly string _Runner;
         private LicInfo _License;
@@ -80,6 +81,9 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             var eoc = ctx.GetEntity<EmailOutConnect>(WellKnownIDs.ID_CONNECT_EOUT);
             if (eoc != null)
                 _Notifier = new EmailNotifier(eventLogger, eoc, _GetConnectorItem(LicStore.CREDSTOREKEY_EOUT, eoc.CredUser));
+            var pwd = WellKnownIDs.GetPwdConnector(ctx);
+            if (pwd != null && pwd.Active)
+                _Tokens = new TokenMgr(pwd);
 
             RunnerService = new RunnerService(this);
             _Queries = new QueryHandler(env, ctx, new CredBucketMulti(_GetQueryCredential), RunnerService, eventLogger);
@@ -209,6 +213,12 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             return DPUtils.StringToSecureString(System.Text.Encoding.UTF8.GetString(raw));
         }
 
+        /// <summary>The Password Server Connector's account, which TokenMgr signs in with; null when the connector is off.</summary>
+        private CItem _PwdAccount() {
+            var pwd = WellKnownIDs.GetPwdConnector(SystemEntityContext);
+            return _Tokens != null && pwd != null && pwd.Active ? _GetConnectorItem(LicStore.CREDSTOREKEY_PWD, pwd.CredUser) : null;
+        }
+
         /// <summary>A connector's account with the password that the PowerShell module stored for it.</summary>
         private static CItem _GetConnectorItem(string key, string user) {
             var stored = new LicStore().GetItem(key, null, "Connector");
@@ -281,7 +291,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             else if (script is ScriptRef && script.Type != ScriptType.PowerShell)
                 jobs = new List<ScriptJob> { new ScriptJobUnknown(AppEnvCfg, SystemEntityContext, _Access, null, StageMgr, job, parms, parms.Targets.FirstOrDefault() as Target) };
             else
-                jobs = ScriptJobPS.CreateJobs(AppEnvCfg, SystemEntityContext, _Access, null, StageMgr, _Queries, _Runner, job, parms).Cast<ScriptJob>().ToList();
+                jobs = ScriptJobPS.CreateJobs(AppEnvCfg, SystemEntityContext, _Access, _PwdAccount(), StageMgr, _Queries, _Runner, job, parms).Cast<ScriptJob>().ToList();
             if (jobs.Count == 0) {
                 job.OutErrorString = "No target to run on.";
                 job.IsError = true;
@@ -298,6 +308,8 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
                     _Waiting.Enqueue(j);
                 _StartWaiting();
             }
+            if (job.IsError)   // a job that could not start: its caller reads the reason
+                ReportMgr.FillEntryDetails(job);
             RequestSaving();
             return jobs.Select(j => j._Job).ToList();
         }
@@ -331,7 +343,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         private void _StartWaiting() {
             while (_Waiting.Count > 0 && _Engine.IsEngineFree()) {
                 var job = _Waiting.Dequeue();
-                if (_Engine.StartJob(job, null))
+                if (_Engine.StartJob(job, _Tokens))
                     _Running.Add(job);
                 else
                     _Finish(job._Job, job);

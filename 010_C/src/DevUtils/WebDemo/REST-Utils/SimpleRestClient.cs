@@ -225,7 +225,7 @@ namespace Com.JalteRix.Util.RestClient
             if (resp.ContentLength > 0) // NOTE: value is -1 if not set by 3rd party eg. in case of chunked encoding!
             {
                 Log.Util.InfoFormat("{0}: Reading {1} content bytes '{2}'...", ecode, resp.ContentLength, resp.ContentType);
-                var stream = resp.GetResponseStream();
+                var stream = new System.IO.MemoryStream(); resp.GetResponseStream().CopyTo(stream); // .NET hands a stream without Length
                 if (stream != null && stream.CanRead && stream.Length > 0)
                 {
                     try
