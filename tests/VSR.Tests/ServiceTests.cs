@@ -12,7 +12,10 @@ using Com.JalteRix.Util.Entities.Framework;
 using Com.JalteRix.VSR.Base.ModelData;
 using Com.JalteRix.VSR.Base.Settings;
 using Com.JalteRix.VSR.Service;
+using Com.JalteRix.Util.RestClient;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ClientModel = Com.JalteRix.VSR.UI.ClientModel;
 using Xunit;
 
 namespace VSR.Tests
@@ -151,19 +154,37 @@ namespace VSR.Tests
       }
     }
 
+    long StartAction(long action)
+    {
+      var jobs = Post($"ActionContextItem({action})/Default.StartAction", new
+      {
+        IDLIST_Targets = "", CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
+        ReportSizeLarge = false, TimeoutSecs = 0, ScriptParameters = new long[0], Values = new string[0], Options = new string[0], RunFlags = new int[0]
+      });
+      return (long)jobs["value"].Single()["ID"];
+    }
+
     [Fact]
     public void AnActionOfALibraryScriptIsCreatedStartedAndItsReportRead()
     {
       long action = CreateAction("Greet via HTTP", "Greet.ps1");
       Ok(new HttpMethod("PATCH"), $"ActionContext({action})", new { Comment = "patched" });
       Assert.Equal("patched", (string)Get($"ActionContextItem({action})")["Comment"]);
-      var jobs = Post($"ActionContextItem({action})/Default.StartAction", new
-      {
-        IDLIST_Targets = "", CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
-        ReportSizeLarge = false, TimeoutSecs = 0, ScriptParameters = new long[0], Values = new string[0], Options = new string[0], RunFlags = new int[0]
-      });
-      var job = Finished((long)jobs["value"].Single()["ID"]);
+      var job = Finished(StartAction(action));
       Assert.Contains("Hello", (string)job["OutReportString"]);
+    }
+
+    // the README's example of the client model (026), on the service's answers
+    [Fact]
+    public void TheClientModelReadsTheScriptsAndAJobsReport()
+    {
+      long id = (long)Finished(StartAction(CreateAction("Greet for the client", "Greet.ps1")))["ID"];
+      ClientModel.Generated.Register(true);
+      var scripts = JsonConvert.DeserializeObject<SimpleRestClient.ODataWrapperV4<List<ClientModel.PSScript>>>(Call(HttpMethod.Get, "PSScript").Content.ReadAsStringAsync().Result).Value;
+      Assert.Contains(scripts, s => s.DisplayName == "Greet.ps1" && s.ID > 0 && s.FilePath.EndsWith("Greet.ps1"));
+      var job = JsonConvert.DeserializeObject<ClientModel.JobControl>(Call(HttpMethod.Get, $"JobControl({id})").Content.ReadAsStringAsync().Result);
+      Assert.Equal(id, job.ID);
+      Assert.Contains("Hello", job.OutReportString);
     }
     [Fact]
     public void TagsTargetsAndCredentialsAreCreatedOverTheirControllers()
