@@ -51,11 +51,6 @@ namespace Microsoft.PowerShell.Host.ISE
         public string FullPath { get; private set; }
         public string DisplayName { get { return Path.GetFileName(FullPath); } }
         public ISEEditor Editor { get; } = new ISEEditor();
-
-        public void Save()
-        {
-            File.WriteAllText(FullPath, Editor.Text);
-        }
     }
 
     public class ISEEditor

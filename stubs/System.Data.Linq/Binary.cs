@@ -10,11 +10,6 @@ namespace System.Data.Linq
             _bytes = value == null ? new byte[0] : (byte[])value.Clone();
         }
 
-        public int Length
-        {
-            get { return _bytes.Length; }
-        }
-
         public byte[] ToArray()
         {
             return (byte[])_bytes.Clone();

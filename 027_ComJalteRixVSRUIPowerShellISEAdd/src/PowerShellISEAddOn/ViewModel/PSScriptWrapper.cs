@@ -17,12 +17,10 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.ViewModel
             Script = script;
             _currentUser = currentUser;
             TeamDisplayName = teamDisplayName;
-            TeamColor = teamColor;
         }
 
         public PSScript Script { get; private set; }
         public string TeamDisplayName { get; private set; }
-        public TileColors TeamColor { get; private set; }
 
         public long ID { get { return Script.ID; } }
         public string DisplayName { get { return Script.DisplayName; } }

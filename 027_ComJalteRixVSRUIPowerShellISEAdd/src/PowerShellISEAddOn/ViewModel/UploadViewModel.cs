@@ -21,7 +21,6 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.ViewModel
             Tags = "";
             Owners = new[] { new RoleAssignment { ID = 0 } }.Concat(provider.GetAdminTeams()).ToList();
             Owner = Owners.First();
-            TagItems = provider.GetTagItems().Select(t => t.DisplayName).ToList();
             UploadCommand = new DelegateCommand<object>(async obj =>
             {
                 if (await _provider.UploadNewScript(Name, _data, Tags, Owner.ID))
@@ -31,7 +30,6 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.ViewModel
 
         public string Name { get; set; }
         public string Tags { get; set; }
-        public List<string> TagItems { get; private set; }
         public List<RoleAssignment> Owners { get; private set; }
         public RoleAssignment Owner { get; set; }
 
