@@ -42,7 +42,7 @@ namespace VSR.Tests
       ini.SetString(AppStrings.INI.STS.Section, AppStrings.INI.STS.AuthMode, AppStrings.RBAC.AuthModeWINX);
       ini.SetBool(AppStrings.INI.STS.Section, AppStrings.INI.STS.ForceHttp, true);
       ini.SetBool(AppStrings.INI.StartASR.Section, AppStrings.INI.StartASR.Enabled, true);
-      ini.SetLong(AppStrings.INI.General.Section, AppStrings.INI.General.ISEMode, AppStrings.INI.General.ISEDEVTagOFF);
+      ini.SetLong(AppStrings.INI.General.Section, AppStrings.INI.General.ISEMode, AppStrings.INI.General.ISEDEVTagON);
       Directory.CreateDirectory(Env.GetScriptMgrFolder());
       File.WriteAllText(Path.Combine(Env.GetScriptMgrFolder(), "Greet.ps1"), "param([string]$Name)\n\"Hello $Name\"\n");
       // the e-mail connector as the PowerShell module configures it: in the add-on configuration that the service applies at its start
@@ -203,22 +203,29 @@ namespace VSR.Tests
       Assert.Equal(@"DOM\runner", (string)Get($"UserCredentials({(long)cred["ID"]})")["Username"]);
     }
 
+    // ISEMode 1, as the add-on needs it: only scripts tagged _DEV_ are viewed and edited
     [Fact]
-    public void ScriptsAreReadWrittenCreatedAndTheLibraryReloaded()
+    public void AnUploadTaggedDevIsCheckedOutAndInWhileALibraryScriptIsNotEditable()
     {
+      var builtIn = Get("TagItem")["value"].Where(t => (long)t["ID"] < 0).ToDictionary(t => (long)t["ID"], t => (string)t["DisplayName"]);
+      Assert.Equal(new Dictionary<long, string> { [-1] = "_DEV_", [-2] = "_LIB_", [-3] = "_UPLOAD_", [-4] = "_QUERY_" }, builtIn);
       string folder = _svc.Env.GetScriptMgrFolder();
       File.WriteAllText(Path.Combine(folder, "Added.ps1"), "'added'\n");
       var scripts = Post("ScriptRef/Default.ReloadScriptLibrary", new { })["value"];
       Assert.Contains(scripts, s => (string)s["DisplayName"] == "Added.ps1");
+      long added = (long)Get("PSScript")["value"].Single(s => (string)s["DisplayName"] == "Added.ps1")["ID"];
+      var refused = Call(HttpMethod.Post, $"PSScript({added})/Default.GetScriptContent", new { Lock = false });
+      Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+      Assert.Contains("not tagged _DEV_", refused.Content.ReadAsStringAsync().Result);
 
-      long id = (long)Get("PSScript")["value"].Single(s => (string)s["DisplayName"] == "Added.ps1")["ID"];
+      var created = Post("PSScript/Default.CreateScript", new { Name = "Created.ps1", OwnerID = 0L, RT_Tags = "_UPLOAD_,_DEV_", ContentBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("'created'")) })["value"].Single();
+      Assert.Equal(new[] { "-1", "-3" }, ((string)created["IDLIST_Tags"]).Split(',').OrderBy(t => t));
+      long id = (long)created["ID"];
       var content = Post($"PSScript({id})/Default.GetScriptContent", new { Lock = true })["value"].Single();
-      Assert.Equal("'added'\n", Encoding.UTF8.GetString(Convert.FromBase64String((string)content["Data"])));
+      Assert.Equal("'created'", Encoding.UTF8.GetString(Convert.FromBase64String((string)content["Data"])));
       Post($"PSScript({id})/Default.SetScriptContent", new { ContentBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("'changed'\n")), Unlock = true, CIComment = "over HTTP" });
-      Assert.Equal("'changed'\n", File.ReadAllText(Path.Combine(folder, "Added.ps1")));
-
-      var created = Post("PSScript/Default.CreateScript", new { Name = "Created.ps1", OwnerID = 0L, RT_Tags = "", ContentBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("'created'")) })["value"].Single();
-      Assert.True(File.Exists((string)created["FilePath"]));
+      Assert.Equal("'changed'\n", File.ReadAllText((string)created["FilePath"]));
+      Assert.False((bool)Get($"PSScript({id})")["RT_Locked"]);
       Assert.Empty(Post($"ScriptRef({id})/Default.GetScriptJobControls", new { })["value"]);
     }
 

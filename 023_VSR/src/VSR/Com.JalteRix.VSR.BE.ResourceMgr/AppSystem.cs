@@ -172,6 +172,15 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
                 admins.ClaimValue = AppStrings.RBAC.CLAIMVALUE_WINADMINS;
                 admins.Scope = ClaimScope.Computer;
             }
+            // the built-in tags that the code refers to by ID
+            var builtInTags = new Dictionary<int, string> {
+                { WellKnownIDs.ID_TAG_DEV, AppStrings.DEV_TAG_DISPLAYNAME }, { WellKnownIDs.ID_TAG_LIB, AppStrings.LIB_TAG_DISPLAYNAME },
+                { WellKnownIDs.ID_TAG_UPLOAD, AppStrings.UPLOAD_TAG_DISPLAYNAME }, { WellKnownIDs.ID_TAG_QUERY, AppStrings.QUERY_TAG_DISPLAYNAME } };
+            foreach (var builtIn in builtInTags) {
+                var tag = ctx.__GrantEntity<TagItem>(builtIn.Key, out isNew);
+                if (isNew)
+                    tag.DisplayName = builtIn.Value;
+            }
             ConfigHelper.FilterConfig(ctx);
             handler.SaveChanges(false);
             return handler;
