@@ -105,12 +105,21 @@ namespace VSR.Tests
     }
 
     [Fact]
-    public void AThrowingScriptReportsItsError()
+    public void AThrowingScriptOrAFailedRemoteSessionReportsItsError()
     {
       INIXml report = Run(Request(Script("fail.ps1", "throw 'broken on purpose'\n")), out _);
 
       Assert.Equal(1, report.GetLong("job", "errors", -1));
       Assert.Contains("broken on purpose", report.GetString("local", "errorreport", ""));
+
+      // a target whose session can't be opened: the job ends with the session's error, the script does not run here
+      EntityContext remote = Request(Script("here.ps1", "'ran here'\n"));
+      foreach (SRXRequest req in remote.GetEntities<SRXRequest>(false)) { ((Target)req.MyEffectiveTarget).SRXRemotingURI = "http://db01.example:5985/wsman"; }
+      report = Run(remote, out _);
+
+      Assert.Equal(1, report.GetLong("job", "errors", -1));
+      Assert.Contains("New-PSSession", report.GetString("local", "errorreport", ""));
+      Assert.DoesNotContain("ran here", report.GetString("local", "report", ""));
     }
 
     [Fact]

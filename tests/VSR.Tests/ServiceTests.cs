@@ -168,10 +168,37 @@ namespace VSR.Tests
     public void AnActionOfALibraryScriptIsCreatedStartedAndItsReportRead()
     {
       long action = CreateAction("Greet via HTTP", "Greet.ps1");
-      Ok(new HttpMethod("PATCH"), $"ActionContext({action})", new { Comment = "patched" });
-      Assert.Equal("patched", (string)Get($"ActionContextItem({action})")["Comment"]);
+      Ok(new HttpMethod("PATCH"), $"ActionContext({action})", new { Comment = "patched", Schedule = "3;0;1,2,3,4,5,6,7;;", IsScheduled = true });
+      var patched = Get($"ActionContextItem({action})");
+      Assert.Equal("patched", (string)patched["Comment"]);
+      Assert.Equal(3, ((DateTime)patched["RT_ScheduledNext"]).ToLocalTime().Hour);
       var job = Finished(StartAction(action));
       Assert.Contains("Hello", (string)job["OutReportString"]);
+    }
+
+    // StartAction runs a copy of the action: its job belongs to the action, which counts the start and lends its stored values
+    [Fact]
+    public void AStartedActionRunsWithItsStoredValuesCountsAndIsCancelledThroughTheAction()
+    {
+      File.WriteAllText(Path.Combine(_svc.Env.GetScriptMgrFolder(), "Lines.ps1"),
+        "param([Parameter(Mandatory)][string]$Name,[int]$Count=2)\nforeach ($i in 1..$Count) { \"Hello $Name line $i of $Count\"; Start-Sleep -Seconds 20 }\n");
+      Post("ScriptRef/Default.ReloadScriptLibrary", new { });
+      long action = CreateAction("Lines", "Lines.ps1");
+      var parameters = Post($"ActionContextItem({action})/Default.GetOpenActionParams", new { ScriptParameters = new long[0], Values = new string[0] })["value"];
+      Post($"ActionContextItem({action})/Default.ChangeAction", new
+      {
+        ScriptParameters = new[] { "Name", "Count" }.Select(n => (long)parameters.Single(p => (string)p["Name"] == n)["ID"]),
+        Values = new[] { "DefaultName", "3" }, Hides = new[] { false, false }, TypeHints = new[] { "", "" }, InputRefs = new[] { "", "" }
+      });
+      int started = (int)Get($"ActionContextItem({action})")["StartedCount"];
+      long job = StartAction(action);
+      Assert.Equal(started + 1, (int)Get($"ActionContextItem({action})")["StartedCount"]);
+      Assert.Contains(Post("JobControl/Default.GetMyReports", new { ActionID = action })["value"], j => (long)j["ID"] == job);
+      Thread.Sleep(3000);
+      Assert.Contains(Post($"ActionContextItem({action})/Default.CancelAction", new { })["value"], j => (long)j["ID"] == job);
+      var report = Finished(job);
+      Assert.Contains("Execution cancelled", (string)report["OutErrorString"]);
+      Assert.Contains("Hello DefaultName line 1 of 3", (string)report["OutReportString"]);
     }
 
     // the README's example of the client model (026), on the service's answers

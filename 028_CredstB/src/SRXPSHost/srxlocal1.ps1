@@ -28,7 +28,8 @@ if ($SRX.SRXTarget) {
     $SRXRemote = @{ ConnectionUri = $SRX.SRXTarget; Authentication = $SRX.SRXAuth; SessionOption = $PSSessionOption }
     if ($SRX.SRXCredential) { $SRXRemote.Credential = $SRX.SRXCredential }
     if ($SRX.SRXConfigName) { $SRXRemote.ConfigurationName = $SRX.SRXConfigName }
-    $SRXSession = New-PSSession @SRXRemote -ErrorAction Stop
+    try { $SRXSession = New-PSSession @SRXRemote -ErrorAction Stop }
+    catch { throw }   # no session: the job ends with its error, the payload does not run here
     if ($SRXEnv.SRXImplicitRemoting) {
         $SRXImplicit = $SRXEnv.SRXImplicitRemoting
         if ($SRXImplicit.Module) { Invoke-Command -Session $SRXSession -ScriptBlock { param($m) Import-Module $m } -ArgumentList (, $SRXImplicit.Module) }

@@ -34,6 +34,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
         public void UpdateAction(ActionContext action) {
             lock (_lockobj) {
                 _NextRuns.Remove(action.ID);
+                action.RT_ScheduledNext = default(DateTime);
                 if (!action.IsScheduled || string.IsNullOrWhiteSpace(action.Schedule)) {
                     action.RT_ScheduleState = ScheduleFeedback.schOFFNone;
                     return;
@@ -47,6 +48,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
                     action.RT_ScheduleState = ScheduleFeedback.schOFFEnd;
                 } else {
                     _NextRuns[action.ID] = next;
+                    action.RT_ScheduledNext = next.ToUniversalTime();
                     action.RT_ScheduleState = ScheduleFeedback.schOK;
                     Log.ASR.InfoFormat("{0} scheduled for {1}.", action, next);
                 }

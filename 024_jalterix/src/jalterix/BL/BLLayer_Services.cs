@@ -65,6 +65,8 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
             }
             else if (parms.Action.IsZombie())   // a run configuration (copy of the action) runs on the action's targets
                 parms.TargetsOvr = ac.GetMyTargets().ToList();
+            if (parms.Action.IsZombie())   // the run configuration's start counts for its action
+                ac.IncrementUseCount();
             return _StartAction(ac, parms, Options, runFlags, true);
         }
 
@@ -81,7 +83,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
                 _rejectRequest(ac, AppStrings.NotLicensed, parms.ReqInfo.Source);
             JobControl job = null;
             try {
-                job = _sys.RunnerService.RunJob(parms, options, runFlags);
+                job = _sys.RunnerService.RunJob(parms, options, runFlags, ac);
             }
             catch (Exception ex) {
                 Log.ASR.Warn(ex, string.Format("Starting {0} failed.", ac.ToStringD()));
