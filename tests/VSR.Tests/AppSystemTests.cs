@@ -131,6 +131,34 @@ namespace VSR.Tests
       Assert.Contains("slept", done.OutReportString);
     }
 
+    // the SQL connector as Set-AsrSqlConnector leaves it: active in the add-on configuration, no account, the connection string
+    // in the licence's data; a job finished while the external database is away waits and arrives with the next one
+    [Fact]
+    public void FinishedJobsReachTheExternalDatabaseThatTheModuleConfigured()
+    {
+      var env = TestEnv.ServiceEnv("sys-export");
+      string dir = Path.Combine(TestEnv.WindowsRoot, "export-" + Guid.NewGuid().ToString("N")), file = Path.Combine(dir, "reports.db");
+      var addon = new EntityContext(TestEnv.Model);
+      bool isNew;
+      var sql = addon.__GrantEntity<SQLConnect>(WellKnownIDs.ID_CONNECT_SQL, out isNew);
+      sql.Active = true;
+      sql.CredUser = "";
+      EntityXMLHandler.SaveEntityXML(addon, new EntityXMLFileStreamProvider(), env.GetEntityXMLAddonPath());
+      Directory.CreateDirectory(env.GetScriptMgrFolder());
+      File.WriteAllText(Path.Combine(env.GetScriptMgrFolder(), "Greet.ps1"), Scripts["Greet.ps1"]);
+      TestLicCode.Install(true).Data[AppStrings.SQLConnect] = "Data Source=" + file;
+      var sys = new AppSystem(env, Events, ExecutionTests.Runner);
+      _systems.Add(sys);
+      var greet = Action(sys, "Greet.ps1", "Greet");
+
+      Done(sys, Run(sys, greet, "Name", "While away"));
+      Directory.CreateDirectory(dir);
+      ReportDbTests.CreateExternal(file, AppStrings.DBVersion);
+      Done(sys, Run(sys, greet, "Name", "Back"));
+      Assert.True(SpinWait.SpinUntil(() => ReportDbTests.Count(file, "BaseEntities_JobControlSet", "OutReportString LIKE '%Hello Back%'") == 1, 20000));
+      Assert.True(SpinWait.SpinUntil(() => ReportDbTests.Count(file, "BaseEntities_JobControlSet", "OutReportString LIKE '%Hello While away%'") == 1, 20000));
+    }
+
     [Fact]
     public void AScheduledActionRunsAtItsTime()
     {

@@ -58,7 +58,7 @@ namespace VSR.Tests
       }
     }
 
-    static long Count(string file, string table, string where = "1=1")
+    internal static long Count(string file, string table, string where = "1=1")
     {
       using (var c = new SQLiteConnection("Data Source=" + file))
       {
@@ -70,7 +70,7 @@ namespace VSR.Tests
     }
 
     // the tables of the external database, as a database administrator creates them
-    static void CreateExternal(string file, int version)
+    internal static void CreateExternal(string file, int version)
     {
       Sql(file, "CREATE TABLE BaseEntities_AppConfigSet (Id integer PRIMARY KEY AUTOINCREMENT, CfgType nvarchar(100) NOT NULL, CfgValue1 nvarchar(100), CfgValue2 bigint, " +
                 "LastChanged datetime NOT NULL, Created datetime NOT NULL, DisplayName nvarchar(100) NOT NULL, Comment nvarchar(100));" +

@@ -70,8 +70,10 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             ReportMgr = new ActionReportMgr(eventLogger, env.GetLocalDataFolder());
             ReportMgr.Init();
             var sql = ctx.GetEntity<SQLConnect>(WellKnownIDs.ID_CONNECT_SQL);
-            if (sql != null && sql.Active && !string.IsNullOrEmpty(sql.ConnectionString)) {
-                _Export = new SqlClientActionReportMgr(eventLogger, sql.ConnectionString, _GetConnectorItem(LicStore.CREDSTOREKEY_SQL, sql.CredUser),
+            string sqlConnection = LicenseOperations.GetData(AppStrings.SQLConnect);   // where the PowerShell module keeps it
+            if (sql != null && sql.Active && !string.IsNullOrEmpty(sqlConnection)) {
+                var sqlAccount = string.IsNullOrEmpty(sql.CredUser) ? null : _GetConnectorItem(LicStore.CREDSTOREKEY_SQL, sql.CredUser);
+                _Export = new SqlClientActionReportMgr(eventLogger, sqlConnection, sqlAccount,
                                                        AppStrings.DBVersion, new ExportQueue<JobControl>(eventLogger, new MyQueueElementFactory()));
                 _Export.Init();
             }
