@@ -6,7 +6,8 @@
 //                    "objectClass": [ "top", "person", "user" ], "sAMAccountName": "alice", "objectSid": "S-1-5-21-1-2-3-1101",
 //                    "member": [ ... ], ... any attribute: a string, a number or a list } ] }
 // "name" (and "cn"/"ou") default to the value of the object's first RDN. objectSid and objectGUID are handed out in their
-// binary form. Credentials are checked against the users file of the LogonUserW stand-in (<VSR_WINDOWS_ROOT>/users,
+// binary form, and so is tokenGroups (the SIDs of an object's groups, from their "member" lists) after RefreshCache.
+// Credentials are checked against the users file of the LogonUserW stand-in (<VSR_WINDOWS_ROOT>/users,
 // "DOMAIN\user:password" or "user:password" a line).
 using System;
 using System.Collections.Generic;
@@ -40,7 +41,7 @@ namespace VSR.Stubs.Directory
             List<object> values;
             if (Attributes.TryGetValue(name, out values))
             {
-                if (name.Equals("objectSid", StringComparison.OrdinalIgnoreCase))
+                if (name.Equals("objectSid", StringComparison.OrdinalIgnoreCase) || name.Equals("tokenGroups", StringComparison.OrdinalIgnoreCase))
                     return values.Select(v => (object)System.Security.Principal.SecurityIdentifier.ToBinary(v.ToString())).ToList();
                 if (name.Equals("objectGUID", StringComparison.OrdinalIgnoreCase))
                     return values.Select(v => (object)Guid.Parse(v.ToString()).ToByteArray()).ToList();
@@ -164,6 +165,23 @@ namespace VSR.Stubs.Directory
         public DirObject Find(string dn)
         {
             return Objects.FirstOrDefault(o => SameDN(o.DN, dn));
+        }
+
+        /// <summary>The groups whose member lists hold the object, directly or through other groups.</summary>
+        public List<DirObject> GroupsOf(DirObject obj)
+        {
+            var groups = new List<DirObject>();
+            var next = new Queue<DirObject>(new[] { obj });
+            while (next.Count > 0)
+            {
+                var o = next.Dequeue();
+                foreach (var g in Objects.Where(g => !groups.Contains(g) && g.Get("member").Any(m => SameDN(m.ToString(), o.DN))).ToList())
+                {
+                    groups.Add(g);
+                    next.Enqueue(g);
+                }
+            }
+            return groups;
         }
 
         public static bool SameDN(string a, string b)

@@ -152,10 +152,13 @@ namespace System.DirectoryServices
             get { _Bind(); return _dir; }
         }
 
+        /// <summary>Reads the object anew; tokenGroups, the SIDs of all its groups (nested ones included), is computed on request.</summary>
         public void RefreshCache(string[] propertyNames)
         {
             _obj = null;
             _Bind();
+            if (propertyNames.Contains("tokenGroups", StringComparer.OrdinalIgnoreCase))
+                _obj.Attributes["tokenGroups"] = _dir.GroupsOf(_obj).SelectMany(g => g.Attributes.TryGetValue("objectSid", out var sid) ? sid : new List<object>()).ToList();
         }
 
         public void CommitChanges()

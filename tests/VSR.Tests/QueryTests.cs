@@ -31,8 +31,12 @@ namespace VSR.Tests
         ""sAMAccountName"": ""bob"", ""mail"": ""bob@corp.example"", ""objectSid"": ""S-1-5-21-10-20-30-1102"" },
       { ""distinguishedName"": ""CN=Carol White,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Person," + Schema + @""",
         ""sAMAccountName"": ""carol"", ""mail"": ""carol@corp.example"" },
-      { ""distinguishedName"": ""CN=Sales Team,OU=Sales,DC=corp,DC=example"", ""objectCategory"": ""CN=Group," + Schema + @""",
+      { ""distinguishedName"": ""CN=Dan Gray,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Person," + Schema + @""",
+        ""sAMAccountName"": ""dan"", ""userAccountControl"": 514 },
+      { ""distinguishedName"": ""CN=Sales Team,OU=Sales,DC=corp,DC=example"", ""objectCategory"": ""CN=Group," + Schema + @""", ""objectSid"": ""S-1-5-21-10-20-30-2001"",
         ""sAMAccountName"": ""salesteam"", ""member"": [ ""CN=Alice Smith,OU=Sales,DC=corp,DC=example"", ""CN=Bob Jones,OU=Sales,DC=corp,DC=example"" ] },
+      { ""distinguishedName"": ""CN=All Staff,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Group," + Schema + @""", ""objectSid"": ""S-1-5-21-10-20-30-2002"",
+        ""sAMAccountName"": ""allstaff"", ""member"": [ ""CN=Sales Team,OU=Sales,DC=corp,DC=example"" ] },
       { ""distinguishedName"": ""CN=PC1,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Computer," + Schema + @""",
         ""sAMAccountName"": ""PC1$"", ""dNSHostName"": ""pc1.corp.example"" },
       { ""distinguishedName"": ""CN=PC2,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Computer," + Schema + @""",
@@ -130,6 +134,33 @@ namespace VSR.Tests
       r = Ask(_handler, elsewhere);
       Assert.True(r.HasError);
       Assert.Contains("'nowhere.example' does not exist", r.ErrorMsg);
+    }
+
+    // the AD library composes account-flag filters in a second pair of parentheses: (&(<base>)((userAccountControl:<rule>:=2)))
+    [Fact]
+    public void AccountFlagSearchesFindEnabledAndDisabledUsers()
+    {
+      using (var dom = ADDomain.GetDomain("corp.example"))
+      {
+        var enabled = dom.FindUsers("*", ADSearchScope.SubTree).Values.Select(u => u.SAMAccountName).OrderBy(n => n);
+        Assert.Equal(new[] { "alice", "bob", "carol" }, enabled);
+      }
+      var disabled = Dir(DirSearchOptions.ADUsers, "");
+      disabled.OptDirFltUserProp = DirFltUserProps.fltOnlyDisabled;
+      Assert.Equal(new[] { "dan" }, Keys(Ask(_handler, disabled)));
+    }
+
+    // the groups of an object come from its tokenGroups: all groups it is a member of, nested ones included, and Everyone
+    [Fact]
+    public void TheGroupsOfAUserIncludeNestedGroupsAndEveryone()
+    {
+      using (var dom = ADDomain.GetDomain("corp.example"))
+      {
+        var alice = (ADObject)dom.FindUser("alice", ADSearchScope.SubTree);
+        Assert.Equal(new[] { "S-1-1-0", "S-1-5-21-10-20-30-2001", "S-1-5-21-10-20-30-2002" }, alice.GetGroups().Keys.OrderBy(k => k));
+      }
+      var memberOf = Dir(DirSearchOptions.dirOptMemberOf, "CN=Alice Smith,OU=Sales,DC=corp,DC=example");
+      Assert.Equal(new[] { "S-1-1-0", "allstaff", "salesteam" }, Keys(Ask(_handler, memberOf)).OrderBy(k => k, StringComparer.Ordinal));
     }
 
     [Fact]
