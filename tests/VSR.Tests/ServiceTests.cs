@@ -213,6 +213,50 @@ namespace VSR.Tests
       Assert.Equal(id, job.ID);
       Assert.Contains("Hello", job.OutReportString);
     }
+    // the REST host as Startup configures it: $filter, $orderby and $top; an entity body answered at once; the statistics' counts
+    [Fact]
+    public void QueriesFilterOrderAndTopAndStatisticsCountTheConfiguration()
+    {
+      CreateAction("Query one", "Greet.ps1");
+      CreateAction("Query two", "Greet.ps1");
+      Assert.Equal("Query one", (string)Get("ActionContextItem?$filter=DisplayName eq 'Query one'")["value"].Single()["DisplayName"]);
+      var top = Get("ActionContextItem?$filter=startswith(DisplayName,'Query')&$orderby=DisplayName desc&$top=1")["value"].Single();
+      Assert.Equal("Query two", (string)top["DisplayName"]);
+      Assert.Equal("Greet.ps1", (string)Get("PSScript?$filter=DisplayName eq 'Greet.ps1'")["value"].Single()["DisplayName"]);
+
+      using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) })
+      {
+        var post = new HttpRequestMessage(HttpMethod.Post, $"http://localhost:{_svc.Port}/{AppStrings.ODataRoute}/TargetItem");
+        post.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(StartedService.Admin + ":" + StartedService.AdminPw)));
+        post.Content = new StringContent("{\"DisplayName\":\"Posted\"}", Encoding.UTF8, "application/json");
+        Assert.Equal(HttpStatusCode.BadRequest, client.SendAsync(post).Result.StatusCode);
+      }
+
+      var stats = Get("AppStats")["value"].Single();
+      Assert.Equal(Get("ActionContextItem")["value"].Count(), (int)stats["RT_NumActions"]);
+      Assert.Equal(Get("TargetItem")["value"].Count(), (int)stats["RT_NumTargets"]);
+      Assert.Equal(5, (int)stats["RT_EndUserLimit"]);
+    }
+
+    [Fact]
+    public void AnActionOnATargetContainerRunsOnItsTargets()
+    {
+      var container = Post("TargetItem/Default.CreateTargetContainer", new { DisplayName = "Both", OwnerID = 0L, Comment = "", TagNames = new string[0] })["value"].Single();
+      long id = (long)container["ID"];
+      var other = Post("TargetItem/Default.CreateTarget", new { DisplayName = "Second", OwnerID = 0L, ComputerName = "second", Comment = "", TagNames = new string[0] })["value"].Single();
+      Post($"TargetItem({id})/Default.ChangeContainerTargets", new { IDLIST_Targets = $"{WellKnownIDs.ID_TARGETITEM_LOCALEXECUTION},{(long)other["ID"]}" });
+      Assert.Equal(2, ((string)Get($"TargetItem({id})")["RT_IDLIST_Targets"]).Split(',').Length);
+
+      long action = CreateAction("Greet both", "Greet.ps1");
+      var summary = Post($"ActionContextItem({action})/Default.StartAction", new
+      {
+        IDLIST_Targets = id.ToString(), CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
+        ReportSizeLarge = false, TimeoutSecs = 0, ScriptParameters = new long[0], Values = new string[0], Options = new string[0], RunFlags = new int[0]
+      })["value"].Single();
+      Assert.Contains("(2 targets)", (string)Finished((long)summary["ID"])["InTarget"]);
+      Assert.Equal(3, Post("JobControl/Default.GetMyReports", new { ActionID = action })["value"].Count());
+    }
+
     [Fact]
     public void TagsTargetsAndCredentialsAreCreatedOverTheirControllers()
     {

@@ -420,6 +420,10 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 			// enable $filter, $sort, $top & $skip OData operations when making GET requests using parameter encoding
 			// these only work as controller action query parameters when returning IQueryable<T>
 			config.AddODataQueryFilter();
+			config.Filter().OrderBy().MaxTop(null);   // OData 7 allows a query option only where the configuration says so
+
+			// the entities are not validated by data annotations: no body model validation (it would walk their navigation without end)
+			config.Services.Replace(typeof(System.Web.Http.Validation.IBodyModelValidator), null);
 
 			RegisterWebApiCors(config, settings, debugmode);
 

@@ -61,6 +61,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             var ctx = SystemEntityContext;
             string licerror;
             _License = LicenseOperations.ReadLicense(ctx, out licerror);
+            ctx.GetEntity<AppStats>(1).RT_EndUserLimit = _License == null ? 0 : _License.EndUserLimit;   // the statistics report the licence's limit
             _Access = new CItemImpl("", "", _GetAccessKey());
 
             SystemTagHelper = new TagHelper(ctx);
@@ -126,6 +127,7 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
             if (!LicenseOperations.RegisterDemoVersion(licDummy, out error))
                 throw new Exception(error);
             _License = LicenseOperations.ReadLicense(SystemEntityContext, out error);
+            SystemEntityContext.GetEntity<AppStats>(1).RT_EndUserLimit = _License == null ? 0 : _License.EndUserLimit;
             return _License;
         }
 

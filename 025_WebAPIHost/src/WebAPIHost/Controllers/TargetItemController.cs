@@ -38,6 +38,20 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 			createAction.CollectionParameter<string>("TagNames");
 			createAction.ReturnsCollectionFromEntitySet<TargetItem>("TargetItem");
 			++ActionsRegistered;
+			foreach (var name in new[] { "CreateTargetContainer", "CreateTargetO365" }) {
+				var createKind = modelBuilder.EntityType<TargetItem>().Collection.Action(name);
+				createKind.Parameter<string>("DisplayName");
+				createKind.Parameter<long>("OwnerID");
+				createKind.Parameter<string>("Comment");
+				createKind.CollectionParameter<string>("TagNames");
+				createKind.ReturnsCollectionFromEntitySet<TargetItem>("TargetItem");
+				++ActionsRegistered;
+			}
+			// path is TargetItem(key)/ChangeContainerTargets, on a target container
+			var containerAction = modelBuilder.EntityType<TargetItem>().Action("ChangeContainerTargets");
+			containerAction.Parameter<string>("IDLIST_Targets");
+			containerAction.ReturnsCollectionFromEntitySet<TargetItem>("TargetItem");
+			++ActionsRegistered;
 
 			// an action that is on a single entity: path is TargetItem(key)/GetTargetUsedBy
 			modelBuilder.EntityType<TargetItem>().Action("GetTargetUsedBy").ReturnsCollectionFromEntitySet<EntityInfo>("EntityInfo");
@@ -69,6 +83,47 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 			_Context.SaveChanges();
 			Log.OData.InfoFormat("[{0}] {1} created: {2} ({3}).", IdentityName(), Target, ComputerName, MethodRT.Elapsed);
 			return Ok(ODataHelper.AsQueryable<TargetItem>(Target));
+		}
+
+		[HttpPost]
+		public IHttpActionResult CreateTargetContainer(ODataActionParameters parameters) {
+			return _CreateTargetOfKind(parameters, (mgr, req, name, owner, comment, tags) => mgr.CreateTargetContainer(req, name, owner, comment, tags));
+		}
+
+		[HttpPost]
+		public IHttpActionResult CreateTargetO365(ODataActionParameters parameters) {
+			return _CreateTargetOfKind(parameters, (mgr, req, name, owner, comment, tags) => mgr.CreateTargetO365(req, name, owner, comment, tags));
+		}
+
+		private IHttpActionResult _CreateTargetOfKind(ODataActionParameters parameters, Func<ITargetMgr, RequestInfo, string, long, string, string[], TargetItem> create) {
+			ASRuntime MethodRT = new ASRuntime();
+			String DisplayName = GetParamRequired(parameters, "DisplayName", string.Empty);
+			Int64 OwnerID = GetParamRequired(parameters, "OwnerID", 0L);
+			String Comment = GetParamOptional(parameters, "Comment", string.Empty);
+			String[] TagNames = GetListParamOptional(parameters, "TagNames", new string[0]);
+
+			TargetItem Target;
+			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name)) {
+				Target = create(ODataHelper.GetITargetMgr(_Context), GetRequestInfo(), DisplayName, OwnerID, Comment, TagNames);
+				Target.SetComputedProps();
+			}
+			_Context.SaveChanges();
+			Log.OData.InfoFormat("[{0}] {1} created ({2}).", IdentityName(), Target, MethodRT.Elapsed);
+			return Ok(ODataHelper.AsQueryable<TargetItem>(Target));
+		}
+
+		[HttpPost]
+		public IHttpActionResult ChangeContainerTargets([FromODataUri] long key, ODataActionParameters parameters) {
+			TargetContainer Container = GetEntityOrThrow(key) as TargetContainer;
+			if (Container == null)
+				CtrlHelper.ThrowWebAPIError("Not a target container.");
+			String IDLIST_Targets = GetParamRequired(parameters, "IDLIST_Targets", string.Empty);
+			using (LockerFactory.GetLocker(TypeSchema, MethodBase.GetCurrentMethod().Name)) {
+				ODataHelper.GetITargetMgr(_Context).ChangeContainerTargets(GetRequestInfo(), Container, IDLIST_Targets);
+				Container.SetComputedProps();
+			}
+			_Context.SaveChanges();
+			return Ok(ODataHelper.AsQueryable<TargetItem>(Container));
 		}
 
 		[HttpPost]
