@@ -154,11 +154,11 @@ namespace VSR.Tests
       }
     }
 
-    long StartAction(long action)
+    long StartAction(long action, string targets = "")
     {
       var jobs = Post($"ActionContextItem({action})/Default.StartAction", new
       {
-        IDLIST_Targets = "", CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
+        IDLIST_Targets = targets, CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
         ReportSizeLarge = false, TimeoutSecs = 0, ScriptParameters = new long[0], Values = new string[0], Options = new string[0], RunFlags = new int[0]
       });
       return (long)jobs["value"].Single()["ID"];
@@ -224,13 +224,7 @@ namespace VSR.Tests
       Assert.Equal("Query two", (string)top["DisplayName"]);
       Assert.Equal("Greet.ps1", (string)Get("PSScript?$filter=DisplayName eq 'Greet.ps1'")["value"].Single()["DisplayName"]);
 
-      using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) })
-      {
-        var post = new HttpRequestMessage(HttpMethod.Post, $"http://localhost:{_svc.Port}/{AppStrings.ODataRoute}/TargetItem");
-        post.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(StartedService.Admin + ":" + StartedService.AdminPw)));
-        post.Content = new StringContent("{\"DisplayName\":\"Posted\"}", Encoding.UTF8, "application/json");
-        Assert.Equal(HttpStatusCode.BadRequest, client.SendAsync(post).Result.StatusCode);
-      }
+      Assert.Equal(HttpStatusCode.BadRequest, Status(HttpMethod.Post, "TargetItem", new { DisplayName = "Posted" }));
 
       var stats = Get("AppStats")["value"].Single();
       Assert.Equal(Get("ActionContextItem")["value"].Count(), (int)stats["RT_NumActions"]);
@@ -248,12 +242,7 @@ namespace VSR.Tests
       Assert.Equal(2, ((string)Get($"TargetItem({id})")["RT_IDLIST_Targets"]).Split(',').Length);
 
       long action = CreateAction("Greet both", "Greet.ps1");
-      var summary = Post($"ActionContextItem({action})/Default.StartAction", new
-      {
-        IDLIST_Targets = id.ToString(), CredID = 0L, PreferMyUserCredential = false, PSAuth = "Default", Verbose = false, ReportWidthLarge = false,
-        ReportSizeLarge = false, TimeoutSecs = 0, ScriptParameters = new long[0], Values = new string[0], Options = new string[0], RunFlags = new int[0]
-      })["value"].Single();
-      Assert.Contains("(2 targets)", (string)Finished((long)summary["ID"])["InTarget"]);
+      Assert.Contains("(2 targets)", (string)Finished(StartAction(action, id.ToString()))["InTarget"]);
       Assert.Equal(3, Post("JobControl/Default.GetMyReports", new { ActionID = action })["value"].Count());
     }
 
