@@ -771,7 +771,10 @@ namespace ASRAdmin
                 // take config destination
                 var appEnv = _GetAppEnv();
                 var dstCtx = _LoadInstalledConfig(appEnv, dstprovider, model);
-                _Import(prefix, srcCtx, dstCtx, whatif);
+                if (_Import(prefix, srcCtx, dstCtx, whatif) < 0 && dstCtx == null)
+                {
+                    return -2;
+                }
                 _StoreInstalledConfig(appEnv, dstprovider, dstCtx);
             }
 
