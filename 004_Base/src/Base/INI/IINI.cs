@@ -57,7 +57,7 @@ namespace Com.JalteRix.Util.INI {
                 return _data[newKey];
 
             // create new section
-            IDictionary<string, string> sect = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            IDictionary<string, string> sect = new Dictionary<string, string>(_ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
             _data[newKey] = sect;
 
             return sect;
