@@ -2,6 +2,7 @@ using Com.JalteRix.Util.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace Com.JalteRix.Util.Util
 {
@@ -21,13 +22,22 @@ namespace Com.JalteRix.Util.Util
 		{
 			if (!value.Contains("\\")) return value;
 
-			value = value.Replace("\\\"", "\"");
-			value = value.Replace("\\/", "/");
-			value = value.Replace("\\n", "\n");
-			value = value.Replace("\\r", "\r");
-			value = value.Replace("\\t", "\t");
-			value = value.Replace("\\\\", "\\");  // do that one finally!
-			return value;
+			var sb = new StringBuilder(value.Length);
+			for (int i = 0; i < value.Length; i++)
+			{
+				char c = value[i];
+				if (c == '\\' && i + 1 < value.Length)
+				{
+					char n = value[++i];
+					if (n == 'n') c = '\n';
+					else if (n == 'r') c = '\r';
+					else if (n == 't') c = '\t';
+					else if (n == '"' || n == '/' || n == '\\') c = n;
+					else { sb.Append('\\'); c = n; }
+				}
+				sb.Append(c);
+			}
+			return sb.ToString();
 		}
 
 		public static void WriteJsonInit(TextWriter writer)
