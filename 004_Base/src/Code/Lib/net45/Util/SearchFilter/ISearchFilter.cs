@@ -26,7 +26,8 @@ namespace Com.JalteRix.Util.Util
 			preparedfilter = filter;
 			if (UseMultiSearch)
 			{
-				return elements.Where(e => _MatchMulti(e, ignoreCase));
+				string multiFilter = preparedfilter;
+				return elements.Where(e => { preparedfilter = multiFilter; return _MatchMulti(e, ignoreCase); });
 			}
 			else
 			{
@@ -35,7 +36,8 @@ namespace Com.JalteRix.Util.Util
 					preparedfilter = filter.ToLowerInvariant();
 				}
 
-				return elements.Where(e => _Match(e, ignoreCase));
+				string singleFilter = preparedfilter;
+				return elements.Where(e => { preparedfilter = singleFilter; return _Match(e, ignoreCase); });
 			}
 		}
 
