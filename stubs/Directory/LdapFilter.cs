@@ -1,6 +1,5 @@
 // Stand-in of the directory's search: evaluates an LDAP filter (RFC 4515: &, |, !, =, >=, <=, ~=, presence, substrings with *,
-// \XX escapes, and the AD bit matching rules 1.2.840.113556.1.4.803/804) over an object of the directory file; a filter in
-// a second pair of parentheses, "((uid=x))", is taken as the filter inside, as the product's AD library composes it.
+// \XX escapes, and the AD bit matching rules 1.2.840.113556.1.4.803/804) over an object of the directory file.
 // objectCategory matches the category's name as AD does ("person" matches "CN=Person,CN=Schema,..."), objectSid its
 // "S-1-..." form.
 using System;
@@ -50,10 +49,6 @@ namespace VSR.Stubs.Directory
             {
                 _pos++;
                 result = !_Filter(obj);
-            }
-            else if (c == '(')   // a filter in a second pair of parentheses, as the AD library composes it: the filter inside
-            {
-                result = _Filter(obj);
             }
             else
             {

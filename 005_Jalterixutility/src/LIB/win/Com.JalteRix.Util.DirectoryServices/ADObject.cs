@@ -804,8 +804,8 @@ namespace Com.JalteRix.Util.DirectoryServices
             uint uiFlag = (uint)filterFlags;
 
             string condition = hasFlag ?
-                "(&({0})(({1}:{2}:={3})))"
-              : "(&({0})(!({1}:{2}:={3})))";
+                "(&{0}({1}:{2}:={3}))"
+              : "(&{0}(!({1}:{2}:={3})))";
 
             if (filterFlags is ADS_GroupType)
             {
@@ -1193,7 +1193,7 @@ namespace Com.JalteRix.Util.DirectoryServices
 
         protected Dictionary<string, IGroup> FindGroups(string theSearch, ADCategory theCategory, ADSearchScope theScope, int limit = 0)
         {
-            return FindGroups(this.AdsPath, theSearch, ADCategory.Group, theScope, limit);
+            return FindGroups(this.AdsPath, theSearch, theCategory, theScope, limit);
         }
 
         /// <summary>Find group below this object.</summary>
@@ -1838,7 +1838,7 @@ namespace Com.JalteRix.Util.DirectoryServices
                 {
                     if (Parent != null)
                     {
-                        Parent.Dispose();
+                        Parent = null;
                     }
                     if (CrItem != null)
                     {
