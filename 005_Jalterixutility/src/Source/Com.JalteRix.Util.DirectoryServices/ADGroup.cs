@@ -154,10 +154,19 @@ namespace Com.JalteRix.Util.DirectoryServices
             return foundMembers;
         }
 
+        [ThreadStatic]
+        private static HashSet<string> visitedGroups;
+
         private Dictionary<string, ADObject> GetGroupMembers(bool nested, ADCategory theCategory,
             Dictionary<string, ADObject> items, int limit = 1000)
         {
             Log.Util.DebugFormat("**** Limit {0} '{1}' '{2}'.", limit, this.SID, this.AdsPath);
+            bool outermost = (visitedGroups == null);
+            if (outermost)
+            {
+                visitedGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            }
+            visitedGroups.Add(this.AdsPath);
             try
             {
                 using (DirectoryEntry BaseDirectoryEntry = ADObject.GetDirectoryEntry(this.AdsPath, this.CrItem))
@@ -206,7 +215,7 @@ namespace Com.JalteRix.Util.DirectoryServices
                                        limit, child.Name, child.Path, child.Category);
                                 }
 
-                                if (nested && (child as ADGroup != null))
+                                if (nested && (child as ADGroup != null) && visitedGroups.Add(child.AdsPath))
                                 {
                                     Log.Util.DebugFormat("Search nested - Limit: {0} in '{1}'", limit, child.Name);
                                     (child as ADGroup).GetGroupMembers(true, theCategory, items, limit);
@@ -230,6 +239,13 @@ namespace Com.JalteRix.Util.DirectoryServices
 
                 ADObject.AddError(ex.Message.Replace(Environment.NewLine, " "));
                 return items;
+            }
+            finally
+            {
+                if (outermost)
+                {
+                    visitedGroups = null;
+                }
             }
             return items;
         }
@@ -258,7 +274,7 @@ namespace Com.JalteRix.Util.DirectoryServices
                             ADObject childObject = CreateObject(child, this.CrItem);
                             if (childObject != null)
                             {
-                                if ((theCategory == ADCategory.Unknown) || (theCategory == childObject.Category))
+                                if (((theCategory == ADCategory.Unknown) || (theCategory == childObject.Category)) && !items.ContainsKey(childObject.Name))
                                 {
                                     items.Add(childObject.Name, childObject);
                                     limit--;
