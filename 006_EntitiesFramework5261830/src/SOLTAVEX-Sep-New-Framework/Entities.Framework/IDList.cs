@@ -122,8 +122,8 @@ namespace Com.JalteRix.Util.Entities.Framework
         {
             if (normalize)
             {
-                serializedIDs1 = IDList.Normalize(serializedIDs1, ',');
-                serializedIDs2 = IDList.Normalize(serializedIDs2, ',');
+                serializedIDs1 = IDList.Normalize(serializedIDs1, sep);
+                serializedIDs2 = IDList.Normalize(serializedIDs2, sep);
             }
             return serializedIDs1.Equals(serializedIDs2);
         }
