@@ -215,6 +215,9 @@ namespace Com.JalteRix.Util.PowerShell
         }
 
         static int _GetTagEnd(string line) {
+            if (line.IndexOf(' ') < 0 && line.IndexOf('(') < 0) {
+                return line.Length - 1;
+            }
             int spaceEnd = line.IndexOf(' ') - 1;
             int paramEnd = line.IndexOf('(') - 1;
             if (spaceEnd < 0) {
