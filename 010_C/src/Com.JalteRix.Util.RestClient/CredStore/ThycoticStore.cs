@@ -107,14 +107,14 @@ namespace Com.JalteRix.Util.RestClient.CredStore
 
 		#endregion Access
 
-		protected override async void DisconnectPwdServer(HttpClient client, CItem access, CancellationToken cancelToken)
+		protected override void DisconnectPwdServer(HttpClient client, CItem access, CancellationToken cancelToken)
 		{
 			string err = "";
 
 			if (opt_disconnect)
 			{
 				var body = new SimpleRestClient.Empty_Body();
-				var rsp = await SimpleRestClient.PostRESTTypeAsync<string, SimpleRestClient.Empty_Body>(client, _DiscUri, body, cancelToken);
+				var rsp = SimpleRestClient.PostRESTTypeAsync<string, SimpleRestClient.Empty_Body>(client, _DiscUri, body, cancelToken).GetAwaiter().GetResult();
 
 				err = (rsp != null && rsp.IsError) ? rsp.errormsg : "";
 			}
