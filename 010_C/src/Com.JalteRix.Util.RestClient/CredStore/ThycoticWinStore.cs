@@ -66,11 +66,11 @@ namespace Com.JalteRix.Util.RestClient.CredStore
 			}
 		}
 
-		protected override Task<string> GetPwdServerInfoAsync(HttpClient client, CItem access, CancellationToken cancelToken)
+		protected override async Task<string> GetPwdServerInfoAsync(HttpClient client, CItem access, CancellationToken cancelToken)
 		{
 			using (_CheckedImpersonator(client, access))
 			{
-				return base.GetPwdServerInfoAsync(client, access, cancelToken);
+				return await base.GetPwdServerInfoAsync(client, access, cancelToken);
 			}
 		}
 
@@ -82,11 +82,11 @@ namespace Com.JalteRix.Util.RestClient.CredStore
 			}
 		}
 
-		protected override Task<CItem> GetPwdServerDataAsync(HttpClient client, CItem access, string id, string usage, CancellationToken cancelToken)
+		protected override async Task<CItem> GetPwdServerDataAsync(HttpClient client, CItem access, string id, string usage, CancellationToken cancelToken)
 		{
 			using (_CheckedImpersonator(client, access))
 			{
-				return base.GetPwdServerDataAsync(client, access, id, usage, cancelToken);
+				return await base.GetPwdServerDataAsync(client, access, id, usage, cancelToken);
 			}
 		}
 
