@@ -222,29 +222,36 @@ namespace Com.JalteRix.Util.RestClient
             string error = ILog.GetInnerExceptionsString(wex, $"HttpRequestError: {ecode} ({uri})");
 
             var details = "";
-            if (resp.ContentLength > 0) // NOTE: value is -1 if not set by 3rd party eg. in case of chunked encoding!
+            try
             {
-                Log.Util.InfoFormat("{0}: Reading {1} content bytes '{2}'...", ecode, resp.ContentLength, resp.ContentType);
-                var stream = new System.IO.MemoryStream(); resp.GetResponseStream().CopyTo(stream); // .NET hands a stream without Length
-                if (stream != null && stream.CanRead && stream.Length > 0)
+                if (resp.ContentLength > 0) // NOTE: value is -1 if not set by 3rd party eg. in case of chunked encoding!
                 {
-                    try
+                    Log.Util.InfoFormat("{0}: Reading {1} content bytes '{2}'...", ecode, resp.ContentLength, resp.ContentType);
+                    var stream = new System.IO.MemoryStream(); resp.GetResponseStream().CopyTo(stream); // .NET hands a stream without Length
+                    if (stream != null && stream.CanRead && stream.Length > 0)
                     {
-                        var bytes = new byte[stream.Length];
-                        stream.Seek(0, System.IO.SeekOrigin.Begin);
-                        int totalread = stream.Read(bytes, 0, (int)bytes.Length);
-                        resp.Close();
-                        var respdata = Encoding.UTF8.GetString(bytes, 0, totalread);
-                        if (!string.IsNullOrEmpty(respdata))
+                        try
                         {
-                            details = " (Details: " + respdata + ")";
+                            var bytes = new byte[stream.Length];
+                            stream.Seek(0, System.IO.SeekOrigin.Begin);
+                            int totalread = stream.Read(bytes, 0, (int)bytes.Length);
+                            resp.Close();
+                            var respdata = Encoding.UTF8.GetString(bytes, 0, totalread);
+                            if (!string.IsNullOrEmpty(respdata))
+                            {
+                                details = " (Details: " + respdata + ")";
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            details = ILog.GetInnerExceptionsString(ex, "Error reading response content");
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        details = ILog.GetInnerExceptionsString(ex, "Error reading response content");
-                    }
                 }
+            }
+            finally
+            {
+                resp.Close();
             }
 
             httpstatus.Error = error + details;
@@ -363,7 +370,7 @@ namespace Com.JalteRix.Util.RestClient
                 {
                     respStatus.Size = respContent.Length;
                 }
-                else
+                else if (!respStatus.IsError)
                 {
                     respStatus.Error = "nothing received";
                 }
