@@ -227,9 +227,9 @@ namespace Com.JalteRix.Util.RestClient.CredStore {
     /// <summary>
     ///	Return info string on the password server (impersonated).
     ///</summary>
-    protected override Task<string> GetPwdServerInfoAsync(HttpClient client, CItem access, CancellationToken cancelToken) {
+    protected override async Task<string> GetPwdServerInfoAsync(HttpClient client, CItem access, CancellationToken cancelToken) {
       using (_CheckedImpersonator(client, access)) {
-        return _GetPwdServerInfoAsync(client, access, cancelToken);
+        return await _GetPwdServerInfoAsync(client, access, cancelToken);
       }
     }
     /// <summary>
@@ -243,9 +243,9 @@ namespace Com.JalteRix.Util.RestClient.CredStore {
     /// <summary>
     ///	Get credential data (impersonated).
     ///</summary>
-    protected override Task<CItem> GetPwdServerDataAsync(HttpClient client, CItem access, string id, string usage, CancellationToken cancelToken) {
+    protected override async Task<CItem> GetPwdServerDataAsync(HttpClient client, CItem access, string id, string usage, CancellationToken cancelToken) {
       using (_CheckedImpersonator(client, access)) {
-        return _GetPwdServerDataAsync(client, access, id, usage, cancelToken);
+        return await _GetPwdServerDataAsync(client, access, id, usage, cancelToken);
       }
     }
 
