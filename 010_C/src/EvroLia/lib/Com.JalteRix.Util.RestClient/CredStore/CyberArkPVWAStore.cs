@@ -147,12 +147,12 @@ namespace Com.JalteRix.Util.RestClient.CredStore {
     ///</summary>
     /// <param name="client">Pre-initialized client.</param>
     /// <param name="access">Access token.</param>
-    protected override async void DisconnectPwdServer(HttpClient client, CItem access, CancellationToken cancelToken) {
+    protected override void DisconnectPwdServer(HttpClient client, CItem access, CancellationToken cancelToken) {
       string pwderr = "";
       if (this.opt_disconnect) {
         //	"disconnect": POST empty body to PVWA Auth/Logoff
         SimpleRestClient.Empty_Body empty = new SimpleRestClient.Empty_Body();
-        var res = await SimpleRestClient.PostRESTTypeAsync<string, SimpleRestClient.Empty_Body>(client, _DiscUri, empty, cancelToken);
+        var res = SimpleRestClient.PostRESTTypeAsync<string, SimpleRestClient.Empty_Body>(client, _DiscUri, empty, cancelToken).GetAwaiter().GetResult();
         pwderr = (res != null && res.IsError) ? res.errormsg : "";
       }
       //	inherited behavior.
