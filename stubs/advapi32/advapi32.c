@@ -3,9 +3,10 @@
  *  - the Credential Manager (CredReadW, CredWriteW, CredDeleteW, CredEnumerateW, CredFree): each generic credential is a
  *    file under <VSR_WINDOWS_ROOT>/credman, named by the hex of its lower-cased target name;
  *  - LogonUserW: accepts the user/password pairs listed in <VSR_WINDOWS_ROOT>/users, one "DOMAIN\user:password" or
- *    "user:password" a line, which may go on with ":SID:groupSID,..." (a plain stand-in of Windows sign-in).
+ *    "user:password" a line, which may go on with ":SID:groupSID,..." (a plain stand-in of Windows sign-in);
+ *  - CloseHandle of kernel32, which releases the token that LogonUserW hands out.
  * Strings are UTF-16 (LPCWSTR) as on Windows; errors are returned through errno, which .NET reads as the last error.
- * Built by the build as Advapi32.dll.so and advapi32.dll.so next to each program.
+ * Built by the build as Advapi32.dll.so and advapi32.dll.so, and as kernel32.dll.so, next to each program.
  */
 #include <dirent.h>
 #include <errno.h>
@@ -282,4 +283,10 @@ int LogonUserW(const WCHAR *user, const WCHAR *domain, const WCHAR *password, ui
     *token = NULL;
     errno = ERROR_LOGON_FAILURE;
     return 0;
+}
+
+int CloseHandle(void *handle)
+{
+    (void)handle;
+    return 1;
 }

@@ -32,6 +32,9 @@ namespace Com.JalteRix.Util.Windows
         [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "LogonUserW")]
         private static extern bool LogonUser(string user, string domain, IntPtr password, int logonType, int logonProvider, out IntPtr token);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+
         private IntPtr _token;
 
         public Impersonator(string user, string domain, SecureString password, LogonType logonType = LogonType.Interactive,
@@ -57,6 +60,8 @@ namespace Com.JalteRix.Util.Windows
 
         public void Dispose()
         {
+            if (_token != IntPtr.Zero)
+                CloseHandle(_token);
             _token = IntPtr.Zero;
         }
     }
