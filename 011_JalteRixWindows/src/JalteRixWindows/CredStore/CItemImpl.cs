@@ -71,7 +71,10 @@ namespace Com.JalteRix.Util.Windows.CredStore
 
     public override CItem Copy()
     {
-      return new CItemImpl(this);
+      var copy = new CItemImpl(this);
+      copy.CopyBlob(this);
+      copy.LastChanged = LastChanged;
+      return copy;
     }
 
     public CItemImpl CopyImpl()
