@@ -221,7 +221,7 @@ namespace Com.JalteRix.Util.Windows
                 {
                     if (subkey != null)
                     {
-                        subkey.SetValue(Key, Value, RegistryValueKind.DWord);
+                        subkey.SetValue(Key, Value, (Value >= Int32.MinValue && Value <= Int32.MaxValue) ? RegistryValueKind.DWord : RegistryValueKind.QWord);
                         return true;
                     }
                     else
