@@ -77,7 +77,7 @@ namespace Com.JalteRix.Util.Windows
         public void Inc(System.TimeSpan duration)
         {
             BaseCounter.Inc();
-            IncValue(duration.Ticks);
+            IncValue((long)(duration.Ticks * ((double)Stopwatch.Frequency / System.TimeSpan.TicksPerSecond)));
         }
     }
 
