@@ -113,10 +113,11 @@ namespace Com.JalteRix.Util.Windows.Crypto
         public static SecureString GetPMString(string base64content, DPScope dpscope, bool useUTF8 = true)
         {
             char[] atcOut = null;
+            byte[] InBytes = null;
             try
             {
                 MemoryProtectionScope pmScope = _ToPMScope(dpscope);
-                byte[] InBytes = Convert.FromBase64String(base64content);
+                InBytes = Convert.FromBase64String(base64content);
                 if (InBytes.Length % 16 != 0)
                 {
                     throw new Exception(String.Format("Invalid padded input length: {0}", InBytes.Length));
@@ -135,6 +136,7 @@ namespace Com.JalteRix.Util.Windows.Crypto
             finally
             {
                 DPUtils.CleanChars(atcOut);
+                DPUtils.CleanBytes(InBytes);
             }
         }
 
