@@ -147,6 +147,12 @@ namespace Com.JalteRix.Util.Windows.CredStore
             }
             public void Dispose()
             {
+                Marshal.FreeCoTaskMem(TargetName);
+                Marshal.FreeCoTaskMem(UserName);
+                Marshal.FreeCoTaskMem(CredentialBlob);
+                TargetName = IntPtr.Zero;
+                UserName = IntPtr.Zero;
+                CredentialBlob = IntPtr.Zero;
             }
         }
         #endregion
@@ -388,16 +394,23 @@ namespace Com.JalteRix.Util.Windows.CredStore
             }
 
             NativeCredential cred = NativeCredential.GetNativeCredential(CredType, item);
-            if (NativeMethods.CredWrite(ref cred, 0))
+            try
             {
-                return string.Empty;
+                if (NativeMethods.CredWrite(ref cred, 0))
+                {
+                    return string.Empty;
+                }
+                else
+                {
+                    int lastError = Marshal.GetLastWin32Error();
+                    string error = CREDErrorToMsg(name, lastError, "CredWrite");
+                    Logging.Log.Util.Error(error);
+                    return error;
+                }
             }
-            else
+            finally
             {
-                int lastError = Marshal.GetLastWin32Error();
-                string error = CREDErrorToMsg(name, lastError, "CredWrite");
-                Logging.Log.Util.Error(error);
-                return error;
+                cred.Dispose();
             }
         }
 
