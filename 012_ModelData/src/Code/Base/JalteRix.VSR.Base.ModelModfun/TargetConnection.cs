@@ -281,12 +281,12 @@ namespace Com.JalteRix.VSR.Base.ModelData
             //
             // Remote App
             //
-            if (!UriApplicationName_PROP.Equals("powershell", StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(UriApplicationName_PROP, "powershell", StringComparison.OrdinalIgnoreCase))
                 return false;
             //
             // Shell
             //
-            if (!PSConfigName_PROP.Equals("Microsoft.Exchange", StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(PSConfigName_PROP, "Microsoft.Exchange", StringComparison.OrdinalIgnoreCase))
                 return false;
             //
             // ok, we are in the game - this acts like Exchange
