@@ -278,7 +278,7 @@ namespace Com.JalteRix.VSR.Base.Services
                 if (sourceLength != 0 && sourceLength != destinationLength)
                 {
                     Log.ASR.InfoFormat("Creating last-known-good config '{0}'...", to);
-                    if (backup.Exists) { backup.MoveTo(to+suffix_pre); }
+                    if (backup.Exists) { backup.CopyTo(to+suffix_pre, true); }
                     orig.CopyTo(to, true);
                     return true;
                 }
