@@ -87,7 +87,20 @@ namespace Com.JalteRix.VSR.BE.Backend.ScriptLibrary
                     }
                 } //foreach files
             }
-            foreach (DirectoryInfo d in dir.GetDirectories())
+            DirectoryInfo[] subdirs = Array.Empty<DirectoryInfo>();
+            try
+            {
+                subdirs = dir.GetDirectories();
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                Log.ASR.WarnFormat(ex, "Restricted access to '{0}'", thisfolder);
+            }
+            catch (DirectoryNotFoundException ex)
+            {
+                Log.ASR.WarnFormat(ex, "'{0}' not found", thisfolder);
+            }
+            foreach (DirectoryInfo d in subdirs)
             {
                 var da = d.Attributes;
                 if ((da & FileAttributes.Directory) == 0
