@@ -187,7 +187,7 @@ namespace Com.JalteRix.VSR.BE.Backend
         int _InitializeDict()
         {
             var rt = new ASRuntime();
-            _TagsByName = new ConcurrentDictionary<string, TagItem>(StringComparer.InvariantCultureIgnoreCase);
+            var dict = new ConcurrentDictionary<string, TagItem>(StringComparer.InvariantCultureIgnoreCase);
 
             var entities = _Ctx.GetEntities<TagItem>(false).OrderBy(t => t.ID);
             int n = 0;
@@ -198,7 +198,7 @@ namespace Com.JalteRix.VSR.BE.Backend
                     Log.ASR.DbgAssertFormat("Invalid tag: {0}", tag.ToStringD());
                     continue;
                 }
-                if (_tryAddTag(tag))
+                if (dict.TryAdd(_toIndex(tag.DisplayName), tag))
                 {
                     ++n;
                     continue;
@@ -209,7 +209,7 @@ namespace Com.JalteRix.VSR.BE.Backend
                 if (tag.ID > 0)
                 {
                     tag.DisplayName = _toValidTagName($"{tag.DisplayName}_{n}");
-                    if (_tryAddTag(tag))
+                    if (dict.TryAdd(_toIndex(tag.DisplayName), tag))
                     {
                         ++n;
                         continue; //Mistakes of the past healed!
@@ -219,6 +219,7 @@ namespace Com.JalteRix.VSR.BE.Backend
                 _Ctx.DeleteEntity(tag);
             }
 
+            _TagsByName = dict;
             Log.ASR.InfoFormat("TagsByName list initialized with {0} tags ({1}).", n, rt.Elapsed);
             return n;
         }
