@@ -64,7 +64,7 @@ namespace Com.JalteRix.Shared.CredStore
             {
                 string orig_name = item.TargetName;
                 string new_name = store_item.TargetName;
-                if (!orig_name.Equals(new_name))
+                if (!string.Equals(orig_name, new_name))
                 {
                     impl.TargetName = new_name;
                     if (!string.IsNullOrEmpty(orig_name))

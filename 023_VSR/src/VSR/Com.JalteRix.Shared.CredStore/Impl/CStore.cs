@@ -67,7 +67,7 @@ namespace Com.JalteRix.Shared.CredStore {
             using (var _MyItem = _MyCContext.ConvertToStore(_item)) {
                 string _was = item.TargetName;
                 string _is = _MyItem.TargetName;
-                if (!_was.Equals(_is)) {
+                if (!string.Equals(_was, _is)) {
                     _item.TargetName = _is;
                     if (!string.IsNullOrEmpty(_was)) {
                         DeleteItem(_was, null, "ScriptRunner Rename");
