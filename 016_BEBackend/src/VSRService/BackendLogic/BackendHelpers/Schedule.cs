@@ -153,7 +153,7 @@ namespace Com.JalteRix.VSR.BE.Backend
 
             if(this._schedule.IsOnceMode){
                 foreach(AtTime attime in atTimes){
-                    var cand = this._GetONCECandidate(now, month, now.Year, attime);
+                    var cand = this._GetONCECandidate(now, month, now.Year, attime) ?? this._GetONCECandidate(now, month, now.Year + 1, attime);
                     if(cand != null){
                         cands.Add(cand.Value);
                     }
@@ -794,6 +794,7 @@ namespace Com.JalteRix.VSR.BE.Backend
         {
             if (String.IsNullOrWhiteSpace(p))
             {
+                _checkRange(0, minval, maxval, part);
                 return 0;
             }
 
