@@ -247,10 +247,13 @@ namespace Com.JalteRix.VSR.BE.EMail
                 _Stopped = true;
                 _Commands.Stop();
                 _Workers.Dispose();
-                if (_Client != null)
+                lock (_lock)
                 {
-                    _Client.Dispose();
-                    _Client = null;
+                    if (_Client != null)
+                    {
+                        _Client.Dispose();
+                        _Client = null;
+                    }
                 }
             }
         }
