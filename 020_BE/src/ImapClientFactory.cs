@@ -248,7 +248,18 @@ namespace Com.JalteRix.VSR.BE.EMail
 
             try
             {
-                client.Connect(host, port, sslopts, cancelToken);
+                try
+                {
+                    client.Connect(host, port, sslopts, cancelToken);
+                }
+                catch (SslHandshakeException) when (sslopts == SecureSocketOptions.SslOnConnect)
+                {
+                    //
+                    // Server may offer StartTLS on a plain port, connect unsecured and upgrade
+                    //
+                    Log.ASR.Warn("[IMAP4] Using StartTLS.");
+                    client.Connect(host, port, SecureSocketOptions.StartTls, cancelToken);
+                }
                 Log.ASR.InfoFormat("[IMAP4] Capabilities: {0}", client.Capabilities);
 
                 return true;
