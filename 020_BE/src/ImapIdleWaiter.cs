@@ -69,6 +69,8 @@ namespace Com.JalteRix.VSR.BE.EMail
                 {
                     folder.CountChanged -= changed;
                     WAITING = false;
+                    done.Cancel();
+                    done.Dispose();
                 }
             });
         }
