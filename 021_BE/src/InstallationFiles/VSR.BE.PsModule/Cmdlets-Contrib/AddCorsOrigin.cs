@@ -45,8 +45,8 @@ namespace Com.JalteRix.VSR.BE.PsModule {
                   added.Add(normalized);
                }
             }
-            changed = (added.Count > 0);
-            if (changed) {
+            changed = changed || (added.Count > 0);
+            if (added.Count > 0) {
                ASRModule.GetAppEnv().SetCorsOrigins(existing);
                WriteObject(added, true);
             }
