@@ -56,8 +56,8 @@ namespace Com.JalteRix.VSR.BE.PsModule {
                         }
                     }
                 }
-                changed = (removed.Count > 0);
-                if (changed) {
+                changed |= (removed.Count > 0);
+                if (removed.Count > 0) {
                     ASRModule.GetAppEnv().SetCorsOrigins(existing);
                     WriteObject(removed, true);
                 }
