@@ -14,6 +14,7 @@ namespace Com.JalteRix.VSR.BE.PsModule {
       #region Cmdlet
 
       private bool    changed        = false;
+      private List<string> allOrigins = new List<string>();
 
       [Parameter(Mandatory = true, Position = 0, ValueFromPipeline = true
       ,  HelpMessage = "Set the CORS origins ScriptRunner is restricted to on Web App cross-origin requests (empty = no restriction).")]
@@ -40,11 +41,12 @@ namespace Com.JalteRix.VSR.BE.PsModule {
                } else if (normalized.Contains('*')) {
                   WriteWarning("Invalid origin '" + normalized + "' - ignored: wildcards are not allowed for ScriptRunner.");
                } else {
-                  origins.AddIfNew(o, false);
+                  origins.AddIfNew(normalized, false);
+                  allOrigins.AddIfNew(normalized, false);
                }
             }
             changed = true;
-            ASRModule.GetAppEnv().SetCorsOrigins(origins);
+            ASRModule.GetAppEnv().SetCorsOrigins(allOrigins);
             if (origins.Count > 0) {
                WriteObject(origins, true);
             } else {
