@@ -106,6 +106,7 @@ class ConfigMgr
         catch (Exception ex)
         {
             Log.ASR.Error(ex, "Failed to load add-on config XML: " + path);
+            handler = null;
         }
 
         // if previous failed: use last known good in-mem config
@@ -122,6 +123,7 @@ class ConfigMgr
             catch (Exception ex)
             {
                 Log.ASR.Warn(ex, "Failed to use copy of last known good add-on config: " + backupPath);
+                handler = null;
             }
         }          
                 
