@@ -158,6 +158,8 @@ namespace Com.JalteRix.VSR.BE.ResourceMgr {
                 // 2) determine months to clean
                 int current_month = DateTime.Now.Month;
                 DateTime until = DateTime.UtcNow.AddDays(-days);
+                if (max <= 0)
+                    max = int.MaxValue; // no limit
                 for (int i = current_month; i < current_month + 11; i++) {
                     if (count < max)
                         count += _CleanupMonth((i % 12) + 1, tmp, until, max - count); // index is 1-12; % is 0-11
