@@ -213,6 +213,11 @@ namespace Com.JalteRix.VSR.SCR.BLServices
          }
          if (checkin)
          {
+            if ((content.Length == 0) && (staging != null) && !staging.IsStaged(script, ReqInfo))   // Precondition: Caller must have checked-out the script.
+            {
+               string s = String.Format("Script checked out by '{0}'.", script.RT_LockOwner);
+               CtrlHelper.ThrowForbiddenError(s, s);
+            }
             script.RT_Locked = false;
             script.RT_LockOwner = "";
             if (staging != null)
