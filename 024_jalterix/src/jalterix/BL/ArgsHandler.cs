@@ -48,7 +48,7 @@ namespace Com.JalteRix.VSR.SCR.BLServices {
         /// <returns></returns>
         public IEnumerable<ParamValueItem> ComputeOpenActionValues(List<ScriptParameter> scriptparameters, string paramSet) {
             var existingArgs = _action.GetMyArguments().ToList();
-            var magParams = _ComputeActionParams(scriptparameters, existingArgs, paramSet, extend: false);
+            var magParams = _ComputeActionParams(scriptparameters, existingArgs.ToList(), paramSet, extend: false);
             var idlist = magParams.Select(p => p.MyParamProxy_ID);
             var vals = existingArgs.Where(arg => idlist.Contains(arg.MyParamProxy_ID)).ToList();
             return vals;
