@@ -11,9 +11,10 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 		public static Dictionary<string, string> GetQueryStrings(HttpRequestMessage request)
 		{
 			return request.GetQueryNameValuePairs()
+				.GroupBy(kv => kv.Key, StringComparer.OrdinalIgnoreCase)
 				.ToDictionary(
-					kv => kv.Key,
-					kv => kv.Value,
+					g => g.Key,
+					g => g.First().Value,
 					StringComparer.OrdinalIgnoreCase);
 		}
 
