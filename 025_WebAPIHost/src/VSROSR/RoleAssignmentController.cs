@@ -231,6 +231,8 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
 
             string parStr = "";
             switch (Scope) {
+                case ClaimScope.Anyone:
+                    break;
                 case ClaimScope.Local:
                     parStr = $"{Name}";
                     break;
