@@ -414,8 +414,8 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost
 		/// </summary>
 		private static void WebApiConfigRegister(HttpConfiguration config, IEntitiesHandler eHandler, string route, AppEnv settings, bool debugmode)
 		{
-			// include detailed client exception messages in every response
-			config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
+			// include detailed client exception messages in responses to local callers only
+			config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.LocalOnly;
 
 			// enable $filter, $sort, $top & $skip OData operations when making GET requests using parameter encoding
 			// these only work as controller action query parameters when returning IQueryable<T>
