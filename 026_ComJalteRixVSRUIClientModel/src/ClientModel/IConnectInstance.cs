@@ -54,7 +54,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel
                 {
                     return;
                 }
-                MyRoleRestriction_ID_PROP = value;
+                SchemaProperties.MyRoleRestriction_ID.SetData(this, value);
             }
         }
         #endregion
