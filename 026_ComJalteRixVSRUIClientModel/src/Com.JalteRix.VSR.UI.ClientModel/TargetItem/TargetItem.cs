@@ -225,7 +225,7 @@ namespace Com.JalteRix.VSR.UI.ClientModel {
 			get { return this.MyDefaultUserCredential_ID_PROP; }
 			set {
 				if (this.MyDefaultUserCredential_ID_PROP == value) return;
-				MyDefaultUserCredential_ID_PROP = value;
+				TargetItem.SchemaProperties.MyDefaultUserCredential_ID.SetData(this, value);
 		 	}
 		}
 
