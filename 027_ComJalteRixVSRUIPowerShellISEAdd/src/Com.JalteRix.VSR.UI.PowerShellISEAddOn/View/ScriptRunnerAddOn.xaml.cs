@@ -44,7 +44,7 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.View
             var script = _provider.PSScripts.FirstOrDefault(s => s.ID == id);
             if (script == null || HostObject == null)
                 return;
-            string path = Path.Combine(PSScriptDataProvider.ScriptDir, script.DisplayName);
+            string path = Path.Combine(PSScriptDataProvider.ScriptDir, Path.GetFileName(script.DisplayName));
             if (signal == PSScriptDataProvider.PropertyCheckin)
             {
                 var vm = new CheckinViewModel();
