@@ -492,7 +492,7 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.ViewModel
 
         public bool CanCheckinScript(long id)
         {
-            Task.Factory.StartNew(() => ReloadPSScriptAsync(id, UpdatePSScriptVM)).Wait();
+            Task.Run(() => ReloadPSScriptAsync(id, UpdatePSScriptVM)).Wait();
             var data = PSScripts.FirstOrDefault(x => x.ID == id);
             return ((data != null) && (data.State == EditState.IsCheckedout));
         }
@@ -560,7 +560,12 @@ namespace Com.JalteRix.VSR.UI.PowerShellISEAddOn.ViewModel
             {
                 if (!IsInitialized)
                 {
-                    success = await InitAsync(OnInitialized);
+                    success = await InitAsync(OnRequestDone);
+                    if (success)
+                    {
+                        IsInitialized = true;
+                        OnInitialized(string.Empty);
+                    }
                 }
                 else
                 {
