@@ -48,7 +48,7 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
             this.ScriptParameters = data.GetEntities<SRXParam>(false).ToList();
             _options = new List<string>();
             if(Task != null)
-                _options.AddRange( ToPSArray(Task.optOptions.ToLowerInvariant()));
+                _options.AddRange( ToPSArray(Task.optOptions?.ToLowerInvariant()));
         }
 
         static SRXRequest _GetRequest(EntityContext reqctx)
