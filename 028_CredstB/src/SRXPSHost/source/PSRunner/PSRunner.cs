@@ -1048,7 +1048,7 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
                 }
 
                 // Add for proper cleanup...
-                myargs.Add("TenantId", tgt.TenantID);
+                myargs["TenantId"] = tgt.TenantID;
 
                 if (tgt.AzureModeAz) { SRX["SRXConnectedAZ"] = cloud; }
                 else { SRX["SRXConnectedARM"] = cloud; }
