@@ -148,6 +148,10 @@ namespace VSR.Tests
       Assert.Equal(2, imported.GetEntities<QueryScripted>().Count());
       Assert.All(imported.GetEntities<ActionContext>(), a => Assert.NotNull(a.MyScriptProxy));
       Assert.Equal("pack1", imported.GetEntities<TagItem>().Single().DisplayName, StringComparer.OrdinalIgnoreCase);
+
+      File.Delete(env.GetEntityXMLPath());   // the installation has lost its configuration
+      Assert.Equal(-2, Run(out output, "IMPORT", "-ActionPack", Path.Combine(packs, "Pack1")));
+      Assert.DoesNotContain("imported", output);
     }
 
     [Fact]

@@ -101,9 +101,16 @@ namespace VSR.Tests
 
       sys.Dispose();
       _systems.Remove(sys);
-      var again = Start("sys-run", true, null, _systems, TestEnv.ServiceEnv("sys-run"));
+      // the start removes result files older than ResultAge days
+      var env = TestEnv.ServiceEnv("sys-run");
+      env.INI.SetLong(AppStrings.INI.General.Section, AppStrings.INI.General.ResultAge, 0);
+      string old = Path.Combine(env.GetResultFilesFolder(), (DateTime.Now.Month % 12 + 1).ToString("d2") + "_result.txt");
+      Directory.CreateDirectory(env.GetResultFilesFolder());
+      File.WriteAllText(old, "of an earlier month");
+      var again = Start("sys-run", true, null, _systems, env);
       var reloaded = again.SystemEntityContext.GetEntities<JobControl>().Single(j => j.RT_DBID == job.RT_DBID || j.DisplayName == "Greet");
       Assert.Contains("Hello World", again.RunnerService.ToDetailed(reloaded).OutReportString);
+      Assert.False(File.Exists(old));
     }
 
     [Fact]

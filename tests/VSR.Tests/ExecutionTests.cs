@@ -219,6 +219,8 @@ namespace VSR.Tests
       Assert.Equal(new DateTime(2026, 12, 10, 12, 15, 0), new Schedule("12;15;1,2,3,4,5,6,7;;").NextSchedule(now));
       Assert.Equal(new DateTime(2026, 12, 10, 10, 45, 0), new Schedule("M;15").NextSchedule(now));
       Assert.Equal(new DateTime(2027, 1, 1, 6, 0, 0), new Schedule("X;6;0;1").NextSchedule(now));
+      Assert.Equal(new DateTime(2027, 3, 1, 6, 0, 0), new Schedule("6;0;;6;3").NextSchedule(now));   // once, on the first day of March
+      Assert.False(new Schedule("M;").Active);
       var broken = new Schedule("M;abc");
       Assert.False(broken.Active);
       Assert.Equal(DateTime.MinValue, broken.NextSchedule(now));

@@ -65,6 +65,8 @@ Remove-AsrPsModule -All
 Add-AsrCorsOrigin -Origin https://app.example.test
 Add-AsrCorsOrigin -Origin 'https://*.example.test'
 'origins: ' + ((Get-AsrCorsOrigin) -join ',')
+'https://One.example.test/', 'https://two.example.test' | Set-AsrCorsOrigin | Out-Null
+'origins set: ' + ((Get-AsrCorsOrigin) -join ',')
 Remove-AsrCorsOrigin -All
 'origins after: ' + ((Get-AsrCorsOrigin) -join ',')
 ");
@@ -78,6 +80,7 @@ Remove-AsrCorsOrigin -All
       Assert.Contains("modules after: \n", output.Replace("\r", ""));
       Assert.Contains("wildcards are not allowed", output);
       Assert.Contains("origins: https://app.example.test\n", output.Replace("\r", ""));
+      Assert.Contains("origins set: https://One.example.test,https://two.example.test\n", output.Replace("\r", ""));
       Assert.Contains("origins after: \n", output.Replace("\r", ""));
     }
 

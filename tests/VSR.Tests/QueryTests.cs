@@ -34,7 +34,7 @@ namespace VSR.Tests
       { ""distinguishedName"": ""CN=Dan Gray,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Person," + Schema + @""",
         ""sAMAccountName"": ""dan"", ""userAccountControl"": 514 },
       { ""distinguishedName"": ""CN=Sales Team,OU=Sales,DC=corp,DC=example"", ""objectCategory"": ""CN=Group," + Schema + @""", ""objectSid"": ""S-1-5-21-10-20-30-2001"",
-        ""sAMAccountName"": ""salesteam"", ""member"": [ ""CN=Alice Smith,OU=Sales,DC=corp,DC=example"", ""CN=Bob Jones,OU=Sales,DC=corp,DC=example"" ] },
+        ""sAMAccountName"": ""salesteam"", ""member"": [ ""CN=Alice Smith,OU=Sales,DC=corp,DC=example"", ""CN=Bob Jones,OU=Sales,DC=corp,DC=example"", ""CN=All Staff,OU=IT,DC=corp,DC=example"" ] },
       { ""distinguishedName"": ""CN=All Staff,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Group," + Schema + @""", ""objectSid"": ""S-1-5-21-10-20-30-2002"",
         ""sAMAccountName"": ""allstaff"", ""member"": [ ""CN=Sales Team,OU=Sales,DC=corp,DC=example"" ] },
       { ""distinguishedName"": ""CN=PC1,OU=IT,DC=corp,DC=example"", ""objectCategory"": ""CN=Computer," + Schema + @""",
@@ -115,6 +115,8 @@ namespace VSR.Tests
       var r = Ask(_handler, members);
       Assert.Equal(new[] { "alice", "bob" }, Keys(r).OrderBy(k => k));
       Assert.Contains("alice: Alice Smith (alice@corp.example)", r.DisplaySet.Split('\n'));
+      members.OptDirFltNested = true;   // Sales Team and All Staff hold each other
+      Assert.Equal(new[] { "alice", "bob" }, Keys(Ask(_handler, members)).OrderBy(k => k));
 
       var computers = Dir(DirSearchOptions.ADComputers, "OU=IT,DC=corp,DC=example");
       computers.OptDirKey = DirKeyOptions.LDAPString;
@@ -136,7 +138,7 @@ namespace VSR.Tests
       Assert.Contains("'nowhere.example' does not exist", r.ErrorMsg);
     }
 
-    // the AD library composes account-flag filters in a second pair of parentheses: (&(<base>)((userAccountControl:<rule>:=2)))
+    // the AD library composes account-flag filters as (&<base>(!(userAccountControl:<rule>:=2)))
     [Fact]
     public void AccountFlagSearchesFindEnabledAndDisabledUsers()
     {

@@ -24,6 +24,7 @@ namespace VSR.Tests
   public sealed class StartedService : IDisposable
   {
     public const string Admin = "svcadmin", AdminPw = "admin-pw", Nobody = "svcnobody", NobodyPw = "nobody-pw", Connector = "svcconnector", ConnectorPw = "conn-pw";
+    public const string OtherAdmin = "svcadmin2", OtherAdminPw = "admin2-pw";
     public const string AllowedOrigin = "http://allowed.example";
     public readonly ScriptRunnerService Service = new ScriptRunnerService();
     public readonly AppEnv Env = TestEnv.ServiceEnv("http");
@@ -32,7 +33,8 @@ namespace VSR.Tests
     public StartedService()
     {
       File.AppendAllLines(Path.Combine(TestEnv.WindowsRoot, "users"), new[] {
-        $"{Admin}:{AdminPw}:S-1-5-21-7-1001:S-1-5-32-544,S-1-5-32-545", $"{Nobody}:{NobodyPw}:S-1-5-21-7-1002:S-1-5-32-545", $"{Connector}:{ConnectorPw}" });
+        $"{Admin}:{AdminPw}:S-1-5-21-7-1001:S-1-5-32-544,S-1-5-32-545", $"{Nobody}:{NobodyPw}:S-1-5-21-7-1002:S-1-5-32-545", $"{Connector}:{ConnectorPw}",
+        $"{OtherAdmin}:{OtherAdminPw}:S-1-5-21-7-1003:S-1-5-32-544,S-1-5-32-545" });
       var ini = Env.INI;
       foreach (var section in new[] { "sts", "startasr" })
         Directory.CreateDirectory(Path.Combine(TestEnv.WindowsRoot, "registry", "HKEY_LOCAL_MACHINE", "software", "vsr-http", section));
@@ -283,6 +285,9 @@ namespace VSR.Tests
       long id = (long)created["ID"];
       var content = Post($"PSScript({id})/Default.GetScriptContent", new { Lock = true })["value"].Single();
       Assert.Equal("'created'", Encoding.UTF8.GetString(Convert.FromBase64String((string)content["Data"])));
+      // an empty check-in releases only the caller's own check-out
+      Assert.Equal(HttpStatusCode.Forbidden, Status(HttpMethod.Post, $"PSScript({id})/Default.SetScriptContent",
+        new { ContentBase64 = "", Unlock = true, CIComment = "" }, StartedService.OtherAdmin, StartedService.OtherAdminPw));
       Post($"PSScript({id})/Default.SetScriptContent", new { ContentBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("'changed'\n")), Unlock = true, CIComment = "over HTTP" });
       Assert.Equal("'changed'\n", File.ReadAllText((string)created["FilePath"]));
       Assert.False((bool)Get($"PSScript({id})")["RT_Locked"]);
