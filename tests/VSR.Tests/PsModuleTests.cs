@@ -60,6 +60,8 @@ Get-AsrSettings
 'service engines: ' + [Com.JalteRix.VSR.Base.Settings.AppEnv]::new([Com.JalteRix.Util.Windows.INIRegistry]::new('HKLM', 'Software\ScriptRunner\Service', $false)).GetPSEngines()
 Add-AsrPsModule -Modules ActiveDirectory, DnsClient
 'modules: ' + ((Get-AsrPsModule) -join ',')
+'SqlServer', 'DnsClient' | Set-AsrPsModule | Out-Null
+'modules set: ' + ((Get-AsrPsModule) -join ',')
 Remove-AsrPsModule -All
 'modules after: ' + ((Get-AsrPsModule) -join ',')
 Add-AsrCorsOrigin -Origin https://app.example.test
@@ -77,6 +79,7 @@ Remove-AsrCorsOrigin -All
       Assert.Contains("Hourly logfiles kept:     7", output);
       Assert.Contains("service engines: 12", output);
       Assert.Contains("modules: ActiveDirectory,DnsClient", output);
+      Assert.Contains("modules set: SqlServer,DnsClient", output);
       Assert.Contains("modules after: \n", output.Replace("\r", ""));
       Assert.Contains("wildcards are not allowed", output);
       Assert.Contains("origins: https://app.example.test\n", output.Replace("\r", ""));

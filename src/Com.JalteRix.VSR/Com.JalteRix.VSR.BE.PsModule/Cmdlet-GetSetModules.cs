@@ -34,6 +34,7 @@ namespace Com.JalteRix.VSR.BE.PsModule {
     [OutputType(typeof(string[]))]
     public class SetASRPSModule : Cmdlet {
         private bool changed;
+        private List<string> allNames = new List<string>();
         #region Parameters
         [Parameter(Mandatory = true, Position = 0, ValueFromPipeline = true, HelpMessage = "Set the module functions of these PowerShell modules, as the module functions directly provided for Actions.")]
         public string[] Modules { get; set; }
@@ -52,11 +53,12 @@ namespace Com.JalteRix.VSR.BE.PsModule {
             foreach (var name in Modules) {
                 if (!string.IsNullOrWhiteSpace(name)) {
                     names.AddIfNew(name, false);
+                    allNames.AddIfNew(name, false);
                 }
             }
-            changed = ASRModule.GetAppEnv().WouldChangeImportModules(names);
-            if (changed) {
-                ASRModule.GetAppEnv().SetImportModules(names);
+            if (ASRModule.GetAppEnv().WouldChangeImportModules(allNames)) {
+                changed = true;
+                ASRModule.GetAppEnv().SetImportModules(allNames);
                 WriteObject(names, true);
             }
         }
@@ -97,8 +99,8 @@ namespace Com.JalteRix.VSR.BE.PsModule {
                         }
                     }
                 }
-                changed = added.Count > 0;
-                if (changed) {
+                changed = changed || (added.Count > 0);
+                if (added.Count > 0) {
                     ASRModule.GetAppEnv().SetImportModules(names);
                     WriteObject(added, true);
                 }
@@ -154,8 +156,8 @@ namespace Com.JalteRix.VSR.BE.PsModule {
                         }
                     }
                 }
-                changed = removed.Count > 0;
-                if (changed) {
+                changed |= (removed.Count > 0);
+                if (removed.Count > 0) {
                     ASRModule.GetAppEnv().SetImportModules(names);
                     WriteObject(removed, true);
                 }
