@@ -84,14 +84,15 @@ namespace VSR.Tests
         Assert.True(string.IsNullOrEmpty(store.SetItem(new CItemImpl("ASR0:runas", @"DOM\op", "s3cret".StringToSecureString()))));
       }
       string script = Script("greet.ps1",
-        "param([string]$Name, [int]$Count, [switch]$Loud, [PSCredential]$Cred)\n" +
-        "\"$Name x$($Count + 1) loud=$Loud as $($Cred.UserName):$($Cred.GetNetworkCredential().Password)\"\n" +
+        "param([string]$Name, [int]$Count, [switch]$Loud, [PSCredential]$Cred, $Price)\n" +
+        "\"$Name x$($Count + 1) loud=$Loud as $($Cred.UserName):$($Cred.GetNetworkCredential().Password) for $Price\"\n" +
         "$SRXEnv.ResultMessage = \"Greeted $Name\"\n");
       EntityContext ctx = Request(script);
       Param(ctx, "Name", ParamType.String, "@'\nWorld\n'@");
       Param(ctx, "Count", ParamType.ptNumber, "2");
       Param(ctx, "Loud", ParamType.Switch, "$true");
       Param(ctx, "Cred", ParamType.PSCredential, "ASR0:runas");
+      Param(ctx, "Price", ParamType.ptDefault, "US$5");
       foreach (SRXRequest req in ctx.GetEntities<SRXRequest>(false)) { req.srxToken = TokenStore.SerializeItem(null, key); }
 
       string output;
@@ -100,7 +101,7 @@ namespace VSR.Tests
       Assert.Equal("42", report.GetString("job", "id", ""));
       Assert.Equal(0, report.GetLong("job", "errors", -1));
       Assert.Equal("Greeted World", report.GetString("local", "message", ""));
-      Assert.Contains(@"World x3 loud=True as DOM\op:s3cret", report.GetString("local", "report", ""));
+      Assert.Contains(@"World x3 loud=True as DOM\op:s3cret for US$5", report.GetString("local", "report", ""));
       Assert.Contains("leaving with report: Successful.", output);
     }
 

@@ -17,6 +17,7 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
     using System.IO;
     using System.Linq;
     using System.Management.Automation;
+    using System.Management.Automation.Language;
     using System.Management.Automation.Remoting;
     using System.Management.Automation.Runspaces;
     using System.Security;
@@ -1500,26 +1501,27 @@ namespace Com.JalteRix.VSR.PSOp.SRXPSHost
                 if (item.Value is string)
                 {
                     string val1 = item.Value.ToString().Trim();
-                    string val2 = "@'" + Environment.NewLine + val1 + Environment.NewLine + "'@";
-                    int c = (val1.StartsWith("'") || val1.EndsWith("'") ||
-                     val1.StartsWith("\"") || val1.EndsWith("\"") ||
-                     (val1.StartsWith("@'")) && val1.EndsWith("'@")) ? 0 : 1;
-
                     string call1 = string.Format("Set-Variable -Description 'SRX Parameter Value' -Name {0} -Value {1}", item.Key, val1);
-                    string call2 = string.Format("Set-Variable -Description 'SRX Parameter Value' -Name {0} -Value {1}", item.Key, val2);
-                    string call3 = "";
-                    if (c > 0)
+                    // call1 is only parsed: its value is taken if it is a constant (string, number, array, $true...), else as the plain string
+                    Token[] tokens;
+                    ParseError[] errors;
+                    var statements = Parser.ParseInput(call1, out tokens, out errors).EndBlock.Statements;
+                    var pipeline = (statements.Count == 1) ? statements[0] as PipelineAst : null;
+                    var command = (pipeline != null && pipeline.PipelineElements.Count == 1) ? pipeline.PipelineElements[0] as CommandAst : null;
+                    object value = val1;
+                    try
                     {
-                        string body1 = "{ try { " + call1;
-                        string body2 = @"} catch { Write-Warning ('FORCE TO STRING: $" + item.Key + " ('+$_+')');" + call2;
-                        string body3 = "} }";
-                        call3 = ". " + body1 + Environment.NewLine + body2 + Environment.NewLine + body3;
+                        if (errors.Length > 0 || command == null || command.CommandElements.Count != 7)
+                        {
+                            throw new ArgumentException(errors.Length > 0 ? errors[0].Message : "not a single value");
+                        }
+                        value = command.CommandElements[6].SafeGetValue();
                     }
-                    else
+                    catch (Exception e)
                     {
-                        call3 = call1;
+                        powershell.AddStatement().AddCommand("Write-Warning").AddArgument("FORCE TO STRING: $" + item.Key + " (" + e.Message + ")");
                     }
-                    powershell.AddStatement().AddScript(call3);
+                    _SetScriptVariable(powershell, item.Key, value, "SRX Parameter Value");
 
                     n++;
                 }
