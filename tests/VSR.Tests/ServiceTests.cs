@@ -25,6 +25,7 @@ namespace VSR.Tests
   {
     public const string Admin = "svcadmin", AdminPw = "admin-pw", Nobody = "svcnobody", NobodyPw = "nobody-pw", Connector = "svcconnector", ConnectorPw = "conn-pw";
     public const string OtherAdmin = "svcadmin2", OtherAdminPw = "admin2-pw";
+    public const string TeamMember = "svcteam", TeamMemberPw = "team-pw", TeamMemberSid = "S-1-5-21-7-1004";
     public const string AllowedOrigin = "http://allowed.example";
     public readonly ScriptRunnerService Service = new ScriptRunnerService();
     public readonly AppEnv Env = TestEnv.ServiceEnv("http");
@@ -34,7 +35,7 @@ namespace VSR.Tests
     {
       File.AppendAllLines(Path.Combine(TestEnv.WindowsRoot, "users"), new[] {
         $"{Admin}:{AdminPw}:S-1-5-21-7-1001:S-1-5-32-544,S-1-5-32-545", $"{Nobody}:{NobodyPw}:S-1-5-21-7-1002:S-1-5-32-545", $"{Connector}:{ConnectorPw}",
-        $"{OtherAdmin}:{OtherAdminPw}:S-1-5-21-7-1003:S-1-5-32-544,S-1-5-32-545" });
+        $"{OtherAdmin}:{OtherAdminPw}:S-1-5-21-7-1003:S-1-5-32-544,S-1-5-32-545", $"{TeamMember}:{TeamMemberPw}:{TeamMemberSid}:S-1-5-32-545" });
       var ini = Env.INI;
       foreach (var section in new[] { "sts", "startasr" })
         Directory.CreateDirectory(Path.Combine(TestEnv.WindowsRoot, "registry", "HKEY_LOCAL_MACHINE", "software", "vsr-http", section));
@@ -322,6 +323,20 @@ namespace VSR.Tests
       // Basic authentication only where [AllowBasicAuth] allows it
       Assert.Equal(HttpStatusCode.Forbidden, Status(HttpMethod.Get, "AppStats", null, StartedService.Connector, StartedService.ConnectorPw, sts: true));
       Assert.Equal(HttpStatusCode.Unauthorized, Status(HttpMethod.Post, "ActionContextItem/Default.StartASRNamedAction", body, StartedService.Connector, "wrong", sts: true));
+    }
+
+    [Fact]
+    public void ATeamMemberSeesTheAccountOfItsOwnTeamAndNotThatOfAnother()
+    {
+      Func<string, string, long> team = (name, sid) => (long)Post("RoleAssignment/Default.CreateAccount", new
+      {
+        RoleID = -3L, DisplayName = name, Scope = "Local", Domain = "", ClaimName = name,
+        ClaimValue = sid, ClaimType = AppStrings.RBAC.CLAIMTYPE_PRIMARYSID, ActionIDs = ""
+      })["value"].Single()["ID"];
+      long mine = team("Team Mine", StartedService.TeamMemberSid), other = team("Team Other", "S-1-5-21-7-1005");
+      var seen = Ok(HttpMethod.Get, "RoleAssignment", null, StartedService.TeamMember, StartedService.TeamMemberPw)["value"].Select(a => (long)a["ID"]).ToList();
+      Assert.Contains(mine, seen);
+      Assert.DoesNotContain(other, seen);
     }
 
     [Fact]

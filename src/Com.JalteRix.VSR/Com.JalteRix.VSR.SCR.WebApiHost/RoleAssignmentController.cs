@@ -65,8 +65,10 @@ namespace Com.JalteRix.VSR.SCR.WebApiHost {
         /// <param name="myteamroles">role assignments of all the teams in which the calling user is a member</param>
         /// <returns>true if allowed, false otherwise</returns>
         private static bool _IsTeamAllowed(RoleAssignment account, IEnumerable<RoleAssignment> myteamroles) {
-            if (WellKnownIDs.IsAnOPERATORAccount(account) || WellKnownIDs.IsAnENDUSERAccount(account) ||
-                WellKnownIDs.IsATEAMAccount(account)) {
+            if (WellKnownIDs.IsATEAMAccount(account)) {
+                return myteamroles.Any(team => team.ID == account.ID);
+            }
+            if (WellKnownIDs.IsAnOPERATORAccount(account) || WellKnownIDs.IsAnENDUSERAccount(account)) {
                 return true;
             }
             return false;
