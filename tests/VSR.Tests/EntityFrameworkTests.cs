@@ -55,6 +55,15 @@ namespace VSR.Tests
       Assert.Same(t2, action.MyTargets.Single());
       Assert.Single(ctx.GetEntities<MNActionTarget>());
       Assert.Equal(4, ctx.Size);
+
+      // published here under a new ID, an entity of another context leaves that context under its old ID
+      var other = new EntityContext(Model);
+      var kept = other.CreatePublishedEntity<Target>();
+      var moved = other.CreatePublishedEntity<Target>();
+      long movedID = moved.ID;
+      moved.Publish(new EntityContext(Model));
+      Assert.Same(kept, other.GetEntity<Target>(kept.ID));
+      Assert.Null(other.GetEntity<Target>(movedID));
     }
 
     [Fact]

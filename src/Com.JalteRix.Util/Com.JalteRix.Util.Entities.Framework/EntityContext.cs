@@ -195,14 +195,14 @@ namespace Com.JalteRix.Util.Entities.Framework
                     Log.FrmWrk.DbgAssert(false, msg);
                     return;
                 }
+                if (e._ctx != null && e._ctx != this)
+                    e._ctx._Forget(e);
                 if (!insertID || e.ID == 0)
                 {
                     long next;
                     _nextIDs.TryGetValue(e.VirtualSchema.BaseSchema, out next);
                     e._SetID(Math.Max(next, 1));
                 }
-                if (e._ctx != null && e._ctx != this)
-                    e._ctx._Forget(e);
                 _private.Remove(e);
                 e._ctx = this;
                 e._zombieCtx = null;
