@@ -61,6 +61,8 @@ param(
       Assert.Equal(ParamType.ptSwitch, parms["Loud"].ParamType);
       Assert.Equal(ParamType.ptCredentials, parms["Cred"].ParamType);
       Assert.Contains("green", parms["Color"].ValidateSet);
+      // the tag parser made without tags reads the library's #ASR tags
+      Assert.Equal("whom to greet", new Com.JalteRix.Util.PowerShell.ScriptParser().AnalyzeScriptString(ParamsScript).Parameters["Name"].Description);
 
       var funcs = scripts[@"Greeting\Functions.PS1"];
       Assert.Equal(new[] { "Get-One", "Get-Two" }, funcs.GetScriptFunctions().Select(f => f.CallableName).OrderBy(n => n));

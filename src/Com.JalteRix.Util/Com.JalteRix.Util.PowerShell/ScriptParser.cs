@@ -170,7 +170,7 @@ namespace Com.JalteRix.Util.PowerShell
         string _STR_TYPE;
         string _STR_DESC;
 
-        public ScriptParser() { }
+        public ScriptParser() : this("#ASR", "Parameter:", "Type:", "Description:") { }
 
         public ScriptParser(
             string tag_tag,
